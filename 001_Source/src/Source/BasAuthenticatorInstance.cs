@@ -1,0 +1,13 @@
+namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+{
+	/// <summary>
+	/// Identifies the BAS component.
+	/// </summary>
+	public enum BasAuthenticatorInstance
+	{
+		Unknown = 0,
+		ActiveDirectory = 111,
+		DominoMailbox = 101,
+		GroupWiseMailbox = 102
+	}
+}

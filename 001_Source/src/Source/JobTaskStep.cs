@@ -1,0 +1,19 @@
+namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+{
+    public enum JobTask
+    {
+        Start = 0,
+        Validation,
+        Replication,
+        Disable,
+        Migration,
+        SwitchService,
+        SetITPolicy,
+        Deletion,
+        Rollback,
+        Complete,
+        WaitForDisableUser,
+        WaitForStartupUser,
+        BasAssignments,
+    }
+}

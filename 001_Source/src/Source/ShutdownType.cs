@@ -1,0 +1,9 @@
+namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+{
+    public enum ShutdownType
+    {
+        Hard = 0,
+        Soft = 1,
+        Finished = 2,
+    }
+}
