@@ -226,11 +226,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         private void BASConfig_Load(object sender, EventArgs e)
         {
             this.basAuthComboBox.Items.Add(activeDirectory);
-            if (this.databaseModel.DestMailPlatform == MailStoreType.DOMINO)
+            if (this.databaseModel.DestMailPlatform == MailStoreType.Notes)
             {
                 this.basAuthComboBox.Items.Add(dominoMailbox);
             }
-            if (this.databaseModel.DestMailPlatform == MailStoreType.GROUPWISE)
+            if (this.databaseModel.DestMailPlatform == MailStoreType.GroupWise)
             {
                 this.basAuthComboBox.Items.Add(groupWiseMailbox);
             }
@@ -257,11 +257,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 {
                     this.basAuthComboBox.SelectedItem = activeDirectory;
                 }
-                else if (PropertiesModel.Instance["basauthtype"].ToLower() == "mailbox_auth" && this.databaseModel.DestMailPlatform == MailStoreType.DOMINO)
+                else if (PropertiesModel.Instance["basauthtype"].ToLower() == "mailbox_auth" && this.databaseModel.DestMailPlatform == MailStoreType.Notes)
                 {
                     this.basAuthComboBox.SelectedItem = dominoMailbox;
                 }
-                else if (PropertiesModel.Instance["basauthtype"].ToLower() == "mailbox_auth" && this.databaseModel.DestMailPlatform == MailStoreType.GROUPWISE)
+                else if (PropertiesModel.Instance["basauthtype"].ToLower() == "mailbox_auth" && this.databaseModel.DestMailPlatform == MailStoreType.GroupWise)
                 {
                     this.basAuthComboBox.SelectedItem = groupWiseMailbox;
                 }

@@ -474,7 +474,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     validationMsgs.Add("SrcUserStatus", "User status is not \"Running\"");
                 }
 
-                if(SrcITPolicyStatus == (int)ITPolicyMode.Idle)
+                if(SrcITPolicyStatus == (int)ITAdminCmdStatus.Idle)
                 {
                     validationResults.Add("SrcITPolicyStatus", ValidationState.Valid);
                 }
@@ -811,7 +811,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     validationMsgs.Add("DestServerConfigId", "DestServerConfigId is invalid");
                 }
 
-                if (MailStoreType == MailStoreType.Unknown ||
+                if (MailStoreType == MailStoreType.Exchange ||
                     MailStoreType == MailStoreType.Notes ||
                     MailStoreType == MailStoreType.GroupWise)
                 {
@@ -823,7 +823,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     validationMsgs.Add("MailStoreType", "MailStoreType is invalid");
                 }
 
-                if (DestMailStoreType == MailStoreType.Unknown ||
+                if (DestMailStoreType == MailStoreType.Exchange ||
                     DestMailStoreType == MailStoreType.Notes ||
                     DestMailStoreType == MailStoreType.GroupWise)
                 {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Data.SqlClient;
-using Interop.Domino;
+using Domino;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {

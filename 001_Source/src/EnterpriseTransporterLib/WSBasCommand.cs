@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
+using Enterprise.Brk.AdminWsProxy;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {

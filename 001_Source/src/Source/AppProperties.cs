@@ -3,7 +3,7 @@ using System.IO;
 using System.Configuration;
 using System.Collections.Specialized;
 
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     internal static class AppProperties
     {

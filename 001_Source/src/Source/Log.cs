@@ -3,7 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Globalization;
 
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     /// <summary>
     /// Static class used for logging to file

@@ -1,4 +1,4 @@
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     /// <summary>
     /// The validation result for the manifest file as a whole.

@@ -1,4 +1,4 @@
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     public enum BasValidationState
     {

@@ -2,7 +2,7 @@ using System;
 using System.Data;
 using System.Data.Common;
 
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     #region interface IBesDatabase
 

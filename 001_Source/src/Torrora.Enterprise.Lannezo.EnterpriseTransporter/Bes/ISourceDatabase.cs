@@ -1,6 +1,6 @@
 using System.Data;
 
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     public interface ISourceDatabase : IBesDatabase
     {

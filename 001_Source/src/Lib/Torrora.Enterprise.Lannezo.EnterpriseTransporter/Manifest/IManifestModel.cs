@@ -1,7 +1,7 @@
 using System.Data;
 using System.Collections.ObjectModel;
 
-namespace Torrora.Enterprise.Lannezo.EnterpriseTransporter
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     public interface IManifestModel
     {

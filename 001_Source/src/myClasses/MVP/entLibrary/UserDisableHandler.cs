@@ -95,7 +95,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         internal int GetThrottleWaitTime(BlackBerryUser user)
         {
             int waitTime = 0;
-            if (BlackBerryUser.MailStoreTypes.LOTUSNOTES == user.MailStoreType &&
+            if (MailStoreType.Notes == user.MailStoreType &&
                  Constants.Version416MR5 > user.SrcServerVersion &&
                  !OptionBulk)
             {

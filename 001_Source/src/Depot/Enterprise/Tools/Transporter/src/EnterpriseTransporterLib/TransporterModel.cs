@@ -317,7 +317,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         /// aborted by the user or successfully completed run)</param>
         public void Stop(ShutdownType shutdownType)
         {
-            if (shutdownType == ShutdownType.Abort)
+            if (shutdownType == ShutdownType.Hard)
             {
                 this.hardshutdown = true;
             }

@@ -377,7 +377,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     {
                         buttonMigrateAbort.Enabled = false;
                         Log.ConsoleWarning("Shutdown selected...");
-                        transporterModel.Stop(ShutdownType.HARD);
+                        transporterModel.Stop(ShutdownType.Hard);
                         toolStripStatusLabel1.Text = "Shutting down...";
                         hardshutdown = true;
                     }
@@ -911,7 +911,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     break;
                 case DialogResult.Yes:
                     //Do Abort Processing
-                    transporterModel.Stop(ShutdownType.SOFT);
+                    transporterModel.Stop(ShutdownType.Soft);
                     toolStripStatusLabel1.Text = "Aborting migration...";
                     break;
                 case DialogResult.No:
@@ -925,7 +925,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void buttonPreviewAbort_Click_1(object sender, EventArgs e)
         {
-            transporterModel.Stop(ShutdownType.SOFT);
+            transporterModel.Stop(ShutdownType.Soft);
             toolStripStatusLabel1.Text = "Aborting Preview...";
         }
 

@@ -1,4 +1,5 @@
 using System;
+using Torrora.Enterprise.Brk.EnterpriseTransporter;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
 {

@@ -1,0 +1,9 @@
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter
+{
+    public enum UserConfigStatus
+    {
+        Running,
+        Completed,
+        RestoreMessagingData
+    }
+}
