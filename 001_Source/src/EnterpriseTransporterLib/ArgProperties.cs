@@ -50,7 +50,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                                     if (currentKey == "manifestpath" && !argRemainder[0].Contains("\\"))
                                     {
                                         this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
-                                        "\\Northwind Devices\\BlackBerry Enterprise Transporter\\Manifests\\" +
+                                        "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
                                         this.Parameters["manifestpath"];
                                     }
                                 }

@@ -86,12 +86,19 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             // Get memory info, this will only work on WindowsXP or later
             ObjectQuery os       = new ObjectQuery("SELECT * FROM Win32_OperatingSystem");
             ManagementObjectSearcher managementSearcher = new ManagementObjectSearcher(os);            
-            foreach ( ManagementObject managementObject in managementSearcher.Get() )
+            try
             {
-                Log.Info("[ENV] Total Visable Memory Size\t = " + managementObject["TotalVisibleMemorySize"] +" KB");
-                Log.Info("[ENV] Free Physical Memory\t = "       + managementObject["FreePhysicalMemory"] + " KB");
-                Log.Info("[ENV] Total Virtual Memory Size\t = "    + managementObject["TotalVirtualMemorySize"] + " KB");
-                Log.Info("[ENV] Free Virtual Memory\t = "        + managementObject["FreeVirtualMemory"] + " KB");
+                foreach ( ManagementObject managementObject in managementSearcher.Get() )
+                {
+                    Log.Info("[ENV] Total Visable Memory Size\t = " + managementObject["TotalVisibleMemorySize"] +" KB");
+                    Log.Info("[ENV] Free Physical Memory\t = "       + managementObject["FreePhysicalMemory"] + " KB");
+                    Log.Info("[ENV] Total Virtual Memory Size\t = "    + managementObject["TotalVirtualMemorySize"] + " KB");
+                    Log.Info("[ENV] Free Virtual Memory\t = "        + managementObject["FreeVirtualMemory"] + " KB");
+                }
+            }
+            catch (Exception e)
+            {
+                Log.Error("Error retrieving memory information.  Exception: {0}", e.ToString());
             }
             // ***************************************************************
 
