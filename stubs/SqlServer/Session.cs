@@ -477,10 +477,11 @@ namespace SqlServerStandIn
             var schema = reader.GetColumnSchema();
             for (int i = 0; i < reader.FieldCount; i++)
             {
-                TypeInfo type = TypeInfo.FromDeclared(schema[i].DataTypeName);
+                string declared = schema[i].DataTypeName;
+                bool storageClass = declared == "INTEGER" || declared == "TEXT" || declared == "REAL" || declared == "BLOB";
+                TypeInfo type = storageClass ? null : TypeInfo.FromDeclared(declared);
                 object sample = rows.Select(r => r[i]).FirstOrDefault(v => v != null && !(v is DBNull));
-                if (type == null || schema[i].DataTypeName == "INTEGER" || schema[i].DataTypeName == "TEXT" ||
-                    schema[i].DataTypeName == "REAL" || schema[i].DataTypeName == "BLOB")
+                if (type == null)
                 {
                     if (sample is long)
                     {
@@ -497,7 +498,7 @@ namespace SqlServerStandIn
                     }
                     else
                     {
-                        type = type ?? TypeInfo.NVarChar(false);
+                        type = declared == "INTEGER" && sample == null ? TypeInfo.Int(4) : TypeInfo.NVarChar(false);
                     }
                 }
                 if (type.Type == TdsType.NVarChar && !type.IsPlp && rows.Any(r => r[i] is string && ((string)r[i]).Length > 4000))

@@ -89,7 +89,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
         internal override void CleanupThread(int threadIndex)
         {
-            if (this.notesDict[threadIndex].Session != null)
+            if (this.notesDict[threadIndex].Session != null && Marshal.IsComObject(this.notesDict[threadIndex].Session))
             {
                 Marshal.ReleaseComObject(this.notesDict[threadIndex].Session);
             }

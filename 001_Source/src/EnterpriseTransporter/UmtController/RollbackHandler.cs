@@ -84,7 +84,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             // guard against inproper use of the UMT
             if (sourceDb.IsDomino() || destinationDb.IsDomino())
             {
-                if (notesDict[threadIndex].Session != null)
+                if (notesDict[threadIndex].Session != null && Marshal.IsComObject(notesDict[threadIndex].Session))
                 {
                     Marshal.ReleaseComObject(notesDict[threadIndex].Session);
                 }

@@ -125,7 +125,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             if (sourceDb.IsDomino() || destinationDb.IsDomino())
             {
-                if (notesDict[threadIndex].Session != null)
+                if (notesDict[threadIndex].Session != null && Marshal.IsComObject(notesDict[threadIndex].Session))
                 {
 #pragma warning disable 618
                     Marshal.ReleaseComObject(notesDict[threadIndex].Session);
