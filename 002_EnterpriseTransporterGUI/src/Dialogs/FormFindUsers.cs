@@ -201,6 +201,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                                              destSWConfig, destPbxGateway, destClassOfService);
                 }
             }
+            // A grid showing the table may have started a new row of its own meanwhile: nobody typed in it
+            foreach (DataRowView view in this.usersTable.DefaultView)
+            {
+                if (view.IsNew)
+                {
+                    view.CancelEdit();
+                }
+            }
             this.listViewUsers.SelectedItems.Clear();
         }
 
