@@ -11,22 +11,16 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
     /// </summary>
     public sealed class NotesTests : IDisposable
     {
-        private const string NotesKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Lotus\Notes";
+        public const string NotesKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\Lotus\Notes";
         private readonly string data;
         private readonly BlackBerryUser user;
 
         public NotesTests()
         {
-            string install = SqlServerStandIn.TempFolder();
-            data = Path.Combine(install, "Data");
-            File.WriteAllText(Path.Combine(install, "nnotes.dll"), "");
-            File.WriteAllLines(Path.Combine(install, "notes.ini"), new[] { "[Notes]", "Directory=" + data, "KeyFileName=user.id" });
-            Directory.CreateDirectory(data);
-            File.WriteAllLines(Path.Combine(data, "user.id"), new[] { "UserName=BES Admin/Example", "Password=secret" });
+            data = Install();
             Document("SRV1/bes/BlackBerryProfiles/1A.note", "Form=StateDBsToDelete", @"del_StateDBName=BlackBerry\alice.nsf");
             Document("SRV1/BlackBerry/alice.nsf/2B.note", "Form=State");
             Directory.CreateDirectory(Path.Combine(data, "SRV2"));
-            Registry.SetValue(NotesKey, "Path", install);
 
             user = BlackBerryUser.NewUser("alice@example.com");
             user.SrcServiceName = "SRV1";
@@ -35,6 +29,21 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             PropertiesModel.Instance.Remove("dominoId");
             PropertiesModel.Instance.Set("dominoPassword", "secret");
             Assert.True(UmtController.CheckForNotes());
+        }
+
+        /// <summary>
+        /// A Notes install with an ID file whose password is "secret"; returns its data folder
+        /// </summary>
+        public static string Install()
+        {
+            string install = SqlServerStandIn.TempFolder();
+            string data = Path.Combine(install, "Data");
+            File.WriteAllText(Path.Combine(install, "nnotes.dll"), "");
+            File.WriteAllLines(Path.Combine(install, "notes.ini"), new[] { "[Notes]", "Directory=" + data, "KeyFileName=user.id" });
+            Directory.CreateDirectory(data);
+            File.WriteAllLines(Path.Combine(data, "user.id"), new[] { "UserName=BES Admin/Example", "Password=secret" });
+            Registry.SetValue(NotesKey, "Path", install);
+            return data;
         }
 
         private void Document(string path, params string[] items)

@@ -1,0 +1,180 @@
+using System;
+using System.Configuration;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using Torrora.Enterprise.Brk.EnterpriseTransporterGUI;
+using Xunit;
+
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
+{
+    /// <summary>
+    /// The dialogs that FormMainDialog and FormUserConfig open, driven through their own controls.
+    /// </summary>
+    public class DialogTests
+    {
+        private static T Find<T>(Form form, string name) where T : Control
+        {
+            return (T)form.Controls.Find(name, true).Single();
+        }
+
+        private static void Click(Form form, string button)
+        {
+            Find<Button>(form, button).PerformClick();
+            Application.DoEvents();
+        }
+
+        private static void Type(Form form, string textBox, string text)
+        {
+            Find<TextBox>(form, textBox).Text = text;
+        }
+
+        [Fact]
+        public void DatabaseDialogKeepsAndSelectsAConnection()
+        {
+            // Under mono a configuration file never loses its last connection string, so one more stays
+            Domains.Connection("Destination", "Data Source=127.0.0.1,1433;Initial Catalog=BESDest");
+            ManifestModel manifest = new ManifestModel();
+            manifest.Load(Domains.Manifest(), Domains.Xsd);
+            using (FormDBConf form = new FormDBConf(manifest, new DatabaseModel(), true))
+            {
+                form.Show();
+                Type(form, "textBoxLabel", "Dialog Source");
+                Type(form, "textBoxServer", "127.0.0.1,1433");
+                Type(form, "textBoxDatabase", "BESSource");
+                Type(form, "textBoxUser", "sa");
+                Type(form, "textBoxPassword", "pw");
+                Click(form, "buttonSave");
+                Assert.Contains("Initial Catalog=BESSource", PropertiesModel.GetDBList()["Dialog Source"]);
+
+                Find<ListBox>(form, "listBoxConnections").SelectedItem = "Dialog Source";
+                Click(form, "buttonSelect");
+                Assert.Equal("Dialog Source", PropertiesModel.Instance["srcDbLabel"]);
+                Assert.Equal("Dialog Source", manifest.SourceLabel);
+            }
+
+            using (FormDBConf form = new FormDBConf(manifest, new DatabaseModel(), true))
+            {
+                form.Show();
+                Assert.Equal("BESSource", Find<TextBox>(form, "textBoxDatabase").Text);
+                Click(form, "buttonDelete");
+                Assert.False(PropertiesModel.GetDBList().ContainsKey("Dialog Source"));
+                Assert.Null(PropertiesModel.Instance["srcDbLabel"]);
+            }
+        }
+
+        [Fact]
+        public void FindUsersAddsSourceUsersOnce()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                DataTable users = new ManifestModel().GetUserDataTable(null);
+                using (FormFindUsers form = new FormFindUsers(users, "BES-DST-01", "Sales", "Executives", "Standard", "", ""))
+                {
+                    form.Show();
+                    Type(form, "textBoxSearch", "carol");
+                    Click(form, "buttonSearch");
+                    ListView found = Find<ListView>(form, "listViewUsers");
+                    Assert.Equal(1, found.Items.Count);
+                    found.Items[0].Selected = true;
+                    Click(form, "buttonAdd");
+                    found.Items[0].Selected = true;
+                    Click(form, "buttonAdd");
+                }
+                DataRow row = users.Rows.Find("carol@example.com");
+                Assert.Equal(1, users.Rows.Count);
+                Assert.Equal("BES-SRC-01", row["SourceServer"]);
+                Assert.Equal("Sales", row["DestinationGroup"]);
+                Assert.Equal("Executives", row["DestinationPolicy"]);
+            }
+        }
+
+        [Fact]
+        public void EmailSettingsAreKeptForTheNextRun()
+        {
+            // Under the test host mono rewrites appSettings from a stale copy when keys are removed and
+            // added in turn (a program's own .exe.config keeps them all), so the file is put back afterwards.
+            string configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
+            string saved = File.ReadAllText(configFile);
+            try
+            {
+                using (FormEmailConfig form = new FormEmailConfig())
+                {
+                    form.Show();
+                    Find<CheckBox>(form, "checkBoxEnabled").Checked = true;
+                    Type(form, "textBoxsmtpServer", "127.0.0.1");
+                    Type(form, "textBoxsmtpPort", "2525");
+                    Type(form, "textBoxnoticeSmtpBody", "Moved to %DEST_BES_NAME%");
+                    Click(form, "buttonOK");
+                }
+                Assert.Equal("127.0.0.1", PropertiesModel.Instance["smtpServer"]);
+                Assert.Equal("2525", PropertiesModel.Instance["smtpPort"]);
+                Assert.Equal("true", PropertiesModel.Instance["noticeEmailEnabled"]);
+                Assert.Contains("Moved to %DEST_BES_NAME%", File.ReadAllText(configFile));
+            }
+            finally
+            {
+                File.WriteAllText(configFile, saved);
+                ConfigurationManager.RefreshSection("appSettings");
+            }
+        }
+
+        [Fact]
+        public void DominoDialogNeedsAPasswordAndFindsNotes()
+        {
+            NotesTests.Install();
+            try
+            {
+                PropertiesModel.Instance.Remove("dominoPassword");
+                Notes.NotesIniPath = null;
+                using (FormDominoConfig form = new FormDominoConfig(false))
+                {
+                    form.Show();
+                    Assert.False(Find<Button>(form, "buttonOK").Enabled);
+                    Type(form, "textBoxPassword", "secret");
+                    Assert.True(Find<Button>(form, "buttonOK").Enabled);
+                    Click(form, "buttonOK");
+                }
+                Assert.Equal("secret", PropertiesModel.Instance["dominoPassword"]);
+                Assert.NotNull(Notes.NotesIniPath);
+                Assert.NotNull(Notes.InitNotesSession());
+            }
+            finally
+            {
+                Registry.SetValue(NotesTests.NotesKey, "Path", "");
+            }
+        }
+
+        [Fact]
+        public void InformationDialogsShowWhatTheyAreGiven()
+        {
+            Uri help = OnlineHelpUri();
+            using (FormOnlineHelpView form = new FormOnlineHelpView(help))
+            {
+                form.Show();
+                Assert.Equal(help.ToString(), Find<TextBox>(form, "textBoxAddress").Text);
+            }
+            using (AboutBox form = new AboutBox())
+            {
+                form.Show();
+                Assert.Equal("Version " + typeof(AboutBox).Assembly.GetName().Version, Find<Label>(form, "labelVersion").Text);
+                Assert.Contains("Copyright", Find<Label>(form, "labelCopyright").Text);
+            }
+            using (ExceptionMessageBox form = new ExceptionMessageBox("Something failed", "System.Exception: details"))
+            {
+                form.Show();
+                Assert.Equal("Something failed", Find<Label>(form, "labelMessage").Text);
+                Assert.Equal("System.Exception: details", Find<TextBox>(form, "textBoxDetails").Text);
+            }
+        }
+
+        private static Uri OnlineHelpUri()
+        {
+            Type onlineHelp = typeof(AboutBox).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporterGUI.OnlineHelp");
+            return (Uri)onlineHelp.GetMethod("OnlineHelpUriBuilder", new[] { typeof(string) }).Invoke(null, new object[] { "/DBConfig" });
+        }
+    }
+}
