@@ -9,7 +9,7 @@ VALUES (101, 'Alice Able', 1, 'alice@example.com', 'Alice Able', '/o=Example/cn=
        (102, 'Bob Baker', 1, 'bob@example.com', 'Bob Baker', '/o=Example/cn=bob', '/o=Example/cn=mail01', '2100000B', 'S11111111', 1, 1, X'0201'),
        (103, 'Carol Cole', 1, 'carol@example.com', 'Carol Cole', '/o=Example/cn=carol', '/o=Example/cn=mail01', '2100000C', 'S11111111', 1, 1, X'0201');
 INSERT INTO UserStats (UserConfigId, Status) VALUES (101, 0), (102, 0), (103, 0);
-UPDATE UserConfig SET DeviceUserId = Id;
+UPDATE UserConfig SET DeviceUserId = Id, BASUserId = Id + 400;
 INSERT INTO BASUsers (UserId, UserConfigId, DisplayName, EmailAddress) VALUES (501, 101, 'Alice Able', 'alice@example.com'),
        (502, 102, 'Bob Baker', 'bob@example.com'), (503, 103, 'Carol Cole', 'carol@example.com');
 INSERT INTO SyncDeviceMgmtSummary (UserConfigId, AppsVer) VALUES (101, '5.0.0.100'), (102, '5.0.0.100'), (103, '5.0.0.100');

@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using Xunit;
+
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
+{
+    /// <summary>
+    /// Preview and migration through UmtController and TransporterModel, as the program runs them.
+    /// </summary>
+    public class MigrationTests
+    {
+        /// <summary>
+        /// A source user of BES-SRC-01 with a BAS user and two Exchange sync rows
+        /// </summary>
+        private static string SourceUser(int id, string email)
+        {
+            return string.Format(
+                "INSERT INTO UserConfig (Id, DisplayName, ServerConfigId, MailboxSMTPAddr, MailStoreDisplayName, MailboxDN, ServerDN, PIN, RoutingInfo, DeviceType," +
+                "                        AgentId, CurrentKey, DeviceUserId, BASUserId)" +
+                " VALUES ({0}, 'User {0}', 1, '{1}', 'User {0}', '/o=Example/cn={0}', '/o=Example/cn=mail01', '21000{0}', 'S11111111', 1, 1, X'0201', {0}, {0});" +
+                "INSERT INTO UserStats (UserConfigId, Status) VALUES ({0}, 0);" +
+                "INSERT INTO BASUsers (UserId, UserConfigId, DisplayName, EmailAddress) VALUES ({0}, {0}, 'User {0}', '{1}');" +
+                "INSERT INTO SyncExchangeState (UserConfigId, EntryId) VALUES ({0}, X'01'), ({0}, X'02');", id, email);
+        }
+
+        [Fact]
+        public void PreviewValidatesEachUser()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESSource", SourceUser(201, "p1@example.com") + SourceUser(202, "p2@example.com"),
+                "BESDest", "INSERT INTO UserConfig (DisplayName, ServerConfigId, MailboxSMTPAddr) VALUES ('Already', 1, 'p2@example.com');"))
+            {
+                Dictionary<string, BlackBerryUser> users = Domains.Run(
+                    Domains.Controller(sql, Domains.Manifest("p1@example.com", "p2@example.com", "p3@example.com")), false);
+
+                Assert.Equal(BlackBerryUserStatus.ValidationCompleteSuccess, users["p1@example.com"].State);
+                Assert.Equal(BlackBerryUserStatus.ValidationFailed, users["p2@example.com"].State);
+                Assert.Contains("already exists in destination", users["p2@example.com"].StateDetails);
+                Assert.Equal(BlackBerryUserStatus.ValidationFailed, users["p3@example.com"].State);
+                Assert.Contains("not found in source", users["p3@example.com"].StateDetails);
+                Assert.Equal(1, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM UserConfig WHERE Id = 201"));
+            }
+        }
+
+        [Fact]
+        public void MigrationMovesTheUserAndItsRows()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", SourceUser(301, "m1@example.com")))
+            {
+                Dictionary<string, BlackBerryUser> users = Domains.Run(Domains.Controller(sql, Domains.Manifest("m1@example.com")), true);
+
+                Assert.True(users["m1@example.com"].Complete, users["m1@example.com"].StateDetails);
+                Assert.Equal(0, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM UserConfig WHERE Id = 301"));
+                Assert.Equal(0, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM SyncExchangeState WHERE UserConfigId = 301"));
+                object id = Domains.Scalar(sql, "BESDest", "SELECT Id FROM UserConfig WHERE MailboxSMTPAddr = 'm1@example.com'");
+                Assert.NotNull(id);
+                Assert.Equal(2, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM SyncExchangeState WHERE UserConfigId = " + id));
+                Assert.Equal(6, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM SyncConfig WHERE UserConfigId = " + id));
+                Assert.Equal(id, Domains.Scalar(sql, "BESDest", "SELECT UserConfigId FROM BASUsers WHERE EmailAddress = 'm1@example.com'"));
+            }
+        }
+
+        [Fact]
+        public void FailureInsideTheTransactionRollsBackAndEnablesTheSourceUser()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESSource", SourceUser(401, "r1@example.com"),
+                "BESDest", "CREATE TRIGGER FailSync BEFORE INSERT ON SyncExchangeState BEGIN SELECT RAISE(ABORT, 'disk full'); END;"))
+            {
+                Dictionary<string, BlackBerryUser> users = Domains.Run(Domains.Controller(sql, Domains.Manifest("r1@example.com")), true);
+
+                Assert.False(users["r1@example.com"].Complete);
+                Assert.Equal(0, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM UserConfig WHERE MailboxSMTPAddr = 'r1@example.com'"));
+                Assert.Equal(0, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM BASUsers WHERE EmailAddress = 'r1@example.com'"));
+                Assert.Equal(1, Domains.Scalar(sql, "BESSource", "SELECT AgentId FROM UserConfig WHERE Id = 401"));
+                Assert.Equal(2, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM SyncExchangeState WHERE UserConfigId = 401"));
+            }
+        }
+    }
+}
