@@ -103,6 +103,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 comboBoxPbxGateway.Enabled = true;
                 labelClassOfService.Enabled = true;
                 comboBoxClassOfService.Enabled = true;
+                labelPbxGateway.Visible = true;
+                comboBoxPbxGateway.Visible = true;
+                labelClassOfService.Visible = true;
+                comboBoxClassOfService.Visible = true;
                 LoadDestDefaultPbxGateway();
                 LoadDestDefaultClassOfService();
             }

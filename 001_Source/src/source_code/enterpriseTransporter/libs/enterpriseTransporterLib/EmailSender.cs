@@ -185,10 +185,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 Log.Info("Sending a notification email to {0}", user.Email);
                 mail.To.Clear();
                 mail.To.Add(user.Email);
-                if (mail.Body.Contains(DestBesPlaceHoder))
+                if (!string.IsNullOrEmpty(Body) && Body.Contains(DestBesPlaceHoder))
                 {
                     // Replace place holder with destination BES name.
-                    mail.Body = mail.Body.Replace(DestBesPlaceHoder, user.DestServiceName);
+                    mail.Body = Body.Replace(DestBesPlaceHoder, user.DestServiceName);
                 }
 
                 this.smtpClient.Send(mail);

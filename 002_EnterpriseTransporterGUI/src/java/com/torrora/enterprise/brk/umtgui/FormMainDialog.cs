@@ -1266,6 +1266,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                         toolStripStatusLabel1.Text = "Step 3: Select the users for migration and configure the details.";
                         CheckForDominoConfig();
                         CheckForBasConfig();
+                        CheckForMvs();
                     }
                     else
                     {
@@ -1369,8 +1370,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             }
             else
             {
-                checkBoxTurboMode.Visible = false;
-                labelTurboMode.Visible = false;
+                checkBoxMigrateMvs.Visible = false;
+                labelMigrateMvs.Visible = false;
                 checkBoxMigrateMvs.Checked = false;
             }
         }
