@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Xunit;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
@@ -74,6 +75,31 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal(0, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM BASUsers WHERE EmailAddress = 'r1@example.com'"));
                 Assert.Equal(1, Domains.Scalar(sql, "BESSource", "SELECT AgentId FROM UserConfig WHERE Id = 401"));
                 Assert.Equal(2, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM SyncExchangeState WHERE UserConfigId = 401"));
+            }
+        }
+    
+        [Fact]
+        public void BulkMigrationMovesEveryUserOfTheSourceServer()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESDest", "INSERT INTO ServerConfig (Id, ServiceName, BESVersion, SRPid) VALUES (2, 'BES-DST-02', '5.0.1.30', 'S11111111');" +
+                           "INSERT INTO ServerCapabilities (ServerConfigId, Capability) VALUES (2, 'Base');" +
+                           "INSERT INTO BASReferences (OwnerReferenceId, OwnerReferenceTypeId, OwnerReferenceTypePlugInId, ReferenceTypeId, ReferenceTypePlugInId, ReferenceId)" +
+                           " VALUES (902, 1, 0, 2, 1, 2);"))
+            {
+                string path = Domains.Manifest();
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(path, Domains.Xsd);
+                manifest.SetBulkOption(true);
+                manifest.SetDestDefaults("BES-DST-02", "", "", "", "", "");
+                manifest.Save();
+
+                Dictionary<string, BlackBerryUser> users = Domains.Run(Domains.Controller(sql, path), true);
+
+                Assert.Equal(new[] { "alice@example.com", "bob@example.com", "carol@example.com" }, users.Keys.OrderBy(k => k));
+                Assert.All(users.Values, user => Assert.True(user.Complete, user.StateDetails));
+                Assert.Equal(3, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM UserConfig WHERE AgentId = 999"));
+                Assert.Equal(3, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM UserConfig WHERE ServerConfigId = 2"));
             }
         }
     }
