@@ -95,8 +95,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         [Fact]
         public void EmailSettingsAreKeptForTheNextRun()
         {
-            // Under the test host mono rewrites appSettings from a stale copy when keys are removed and
-            // added in turn (a program's own .exe.config keeps them all), so the file is put back afterwards.
+            // The settings go back as they were, so that later runs send no e-mail
             string configFile = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None).FilePath;
             string saved = File.ReadAllText(configFile);
             try
@@ -113,7 +112,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal("127.0.0.1", PropertiesModel.Instance["smtpServer"]);
                 Assert.Equal("2525", PropertiesModel.Instance["smtpPort"]);
                 Assert.Equal("true", PropertiesModel.Instance["noticeEmailEnabled"]);
-                Assert.Contains("Moved to %DEST_BES_NAME%", File.ReadAllText(configFile));
+                Configuration config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+                Assert.Equal("2525", config.AppSettings.Settings["smtpPort"].Value);
+                Assert.Equal("Moved to %DEST_BES_NAME%", config.AppSettings.Settings["noticeSmtpBody"].Value);
+                Assert.Equal("false", config.AppSettings.Settings["encryptConnectionStrings"].Value);
             }
             finally
             {

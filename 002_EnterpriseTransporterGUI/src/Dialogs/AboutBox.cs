@@ -38,27 +38,27 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             this.labelProductName.Location = new Point(12, 12);
             this.labelProductName.Name = "labelProductName";
-            this.labelProductName.Size = new Size(320, 17);
+            this.labelProductName.Size = new Size(380, 17);
             this.labelProductName.TabIndex = 0;
             //
             // labelVersion
             //
             this.labelVersion.Location = new Point(12, 36);
             this.labelVersion.Name = "labelVersion";
-            this.labelVersion.Size = new Size(320, 17);
+            this.labelVersion.Size = new Size(380, 17);
             this.labelVersion.TabIndex = 1;
             //
             // labelCopyright
             //
             this.labelCopyright.Location = new Point(12, 60);
             this.labelCopyright.Name = "labelCopyright";
-            this.labelCopyright.Size = new Size(320, 17);
+            this.labelCopyright.Size = new Size(380, 17);
             this.labelCopyright.TabIndex = 2;
             //
             // buttonOK
             //
             this.buttonOK.DialogResult = DialogResult.OK;
-            this.buttonOK.Location = new Point(257, 88);
+            this.buttonOK.Location = new Point(317, 88);
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.Size = new Size(75, 23);
             this.buttonOK.TabIndex = 3;
@@ -70,7 +70,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             this.AcceptButton = this.buttonOK;
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
-            this.ClientSize = new Size(344, 120);
+            this.ClientSize = new Size(404, 120);
             this.Controls.Add(this.labelProductName);
             this.Controls.Add(this.labelVersion);
             this.Controls.Add(this.labelCopyright);
