@@ -102,5 +102,23 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal(3, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM UserConfig WHERE ServerConfigId = 2"));
             }
         }
+    
+        [Fact]
+        public void AbortEndsTheRunBeforeEveryUserIsMoved()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", SourceUser(601, "a1@example.com") + SourceUser(602, "a2@example.com")))
+            {
+                UmtController controller = Domains.Controller(sql, Domains.Manifest("a1@example.com", "a2@example.com"));
+                PropertiesModel.Instance.Set("maxMovesPerServer", "1");
+                Assert.True(controller.Initialize());
+                Assert.True(controller.Start(true));
+                controller.TransporterModel.Stop(ShutdownType.Soft);
+                controller.Join();
+
+                Assert.True(controller.TransporterModel.Abort);
+                Assert.True(controller.TransporterModel.ExecuteComplete);
+                Assert.Equal(1, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM UserConfig WHERE Id IN (601, 602)"));
+            }
+        }
     }
 }
