@@ -120,5 +120,36 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal(1, Domains.Scalar(sql, "BESSource", "SELECT COUNT(1) FROM UserConfig WHERE Id IN (601, 602)"));
             }
         }
+
+        [Fact]
+        public void MvsUserMovesWithItsPbxGatewayAndClassOfService()
+        {
+            const string mvs = "CREATE TABLE SIPUsers (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserConfigId int NOT NULL, SIPPbxId int, SIPClassOfServiceId int);" +
+                               "CREATE TABLE SIPUserCallFilteringLists (Id INTEGER PRIMARY KEY AUTOINCREMENT, SIPUserId int NOT NULL, Number nvarchar(50), DisplayOrder int);";
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESSource", mvs + SourceUser(701, "v1@example.com") +
+                             "INSERT INTO SIPUsers (Id, UserConfigId, SIPPbxId, SIPClassOfServiceId) VALUES (5, 701, 1, 1);" +
+                             "INSERT INTO SIPUserCallFilteringLists (SIPUserId, Number, DisplayOrder) VALUES (5, '5550100', 1);",
+                "BESDest", mvs + "INSERT INTO PBXGateways (Id, Name) VALUES (7, 'PBX-East'); INSERT INTO ClassOfServices (Id, Name) VALUES (8, 'Standard Voice');"))
+            {
+                string path = Domains.Manifest();
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(path, Domains.Xsd);
+                manifest.SetMigrateMvsOption(true);
+                System.Data.DataTable users = manifest.GetUserDataTable(null);
+                users.Rows.Add("v1@example.com", "", "BES-SRC-01", "BES-DST-01", "", "", "", "PBX-East", "Standard Voice");
+                manifest.UpdateUsersFromDataGrid(users);
+                manifest.Save();
+
+                Dictionary<string, BlackBerryUser> moved = Domains.Run(Domains.Controller(sql, path), true);
+
+                Assert.True(moved["v1@example.com"].Complete, moved["v1@example.com"].StateDetails);
+                object id = Domains.Scalar(sql, "BESDest", "SELECT Id FROM UserConfig WHERE MailboxSMTPAddr = 'v1@example.com'");
+                Assert.Equal(7, Domains.Scalar(sql, "BESDest", "SELECT SIPPbxId FROM SIPUsers WHERE UserConfigId = " + id));
+                Assert.Equal(8, Domains.Scalar(sql, "BESDest", "SELECT SIPClassOfServiceId FROM SIPUsers WHERE UserConfigId = " + id));
+                Assert.Equal("5550100", Domains.Scalar(sql, "BESDest",
+                    "SELECT l.Number FROM SIPUserCallFilteringLists l JOIN SIPUsers u ON l.SIPUserId = u.Id WHERE u.UserConfigId = " + id));
+            }
+        }
     }
 }
