@@ -151,5 +151,30 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     "SELECT l.Number FROM SIPUserCallFilteringLists l JOIN SIPUsers u ON l.SIPUserId = u.Id WHERE u.UserConfigId = " + id));
             }
         }
+
+        [Fact]
+        public void WlanOptionMovesTheUsersWlanConfigurations()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESSource", SourceUser(801, "w1@example.com") +
+                             "INSERT INTO WLANBaseConfigSets (Id, Name, Type, DataBlob) VALUES (1, 'Office', 1, X'AA');" +
+                             "INSERT INTO WLANUserConfigSets (UserConfigId, WLANBaseConfigSetsId, Name, Type, UserDataBlob) VALUES (801, 1, 'Office', 1, X'BB');"))
+            {
+                string path = Domains.Manifest("w1@example.com");
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(path, Domains.Xsd);
+                manifest.SetMigrateWlanOption(true);
+                manifest.Save();
+
+                Dictionary<string, BlackBerryUser> moved = Domains.Run(Domains.Controller(sql, path), true);
+
+                Assert.True(moved["w1@example.com"].Complete, moved["w1@example.com"].StateDetails);
+                object id = Domains.Scalar(sql, "BESDest", "SELECT Id FROM UserConfig WHERE MailboxSMTPAddr = 'w1@example.com'");
+                object baseId = Domains.Scalar(sql, "BESDest", "SELECT Id FROM WLANBaseConfigSets WHERE Name = 'Office' AND DataBlob = X'AA'");
+                Assert.NotNull(baseId);
+                Assert.Equal(baseId, Domains.Scalar(sql, "BESDest", "SELECT WLANBaseConfigSetsId FROM WLANUserConfigSets WHERE UserConfigId = " + id));
+                Assert.Equal(1, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM BASWLANConfigurations WHERE WLANConfigurationId = " + baseId));
+            }
+        }
     }
 }
