@@ -30,42 +30,41 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 return 1;
             }
 
-            using (UmtController controller = new UmtController(args))
+            // Like the main window, the console keeps its controller to the end: its own thread stops the handlers
+            UmtController controller = new UmtController(args);
+            try
             {
-                try
-                {
-                    controller.UseManifest(argProperties["manifestpath"], null);
-                }
-                catch (Exception ex)
-                {
-                    if (!(ex is XmlException || ex is XmlSchemaException || ex is IOException || ex is InvalidOperationException))
-                    {
-                        throw;
-                    }
-                    Log.ConsoleError("Unable to load manifest {0}: {1}", argProperties["manifestpath"], ex.Message);
-                    return 1;
-                }
-
-                if (!controller.Initialize())
-                {
-                    return 1;
-                }
-
-                // Ctrl-C aborts the run the way the Abort buttons do
-                Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
-                {
-                    e.Cancel = true;
-                    Log.ConsoleWarning("Ctrl-C pressed, aborting...");
-                    controller.TransporterModel.Stop(ShutdownType.Soft);
-                };
-
-                if (!controller.Start(argProperties["execute"] != null))
-                {
-                    return 1;
-                }
-                controller.Join();
+                controller.UseManifest(argProperties["manifestpath"], null);
             }
-            return 0;
+            catch (Exception ex)
+            {
+                if (!(ex is XmlException || ex is XmlSchemaException || ex is IOException || ex is InvalidOperationException))
+                {
+                    throw;
+                }
+                Log.ConsoleError("Unable to load manifest {0}: {1}", argProperties["manifestpath"], ex.Message);
+                return 1;
+            }
+
+            if (!controller.Initialize())
+            {
+                return 1;
+            }
+
+            // Ctrl-C aborts the run the way the Abort buttons do
+            Console.CancelKeyPress += delegate(object sender, ConsoleCancelEventArgs e)
+            {
+                e.Cancel = true;
+                Log.ConsoleWarning("Ctrl-C pressed, aborting...");
+                controller.TransporterModel.Stop(ShutdownType.Soft);
+            };
+
+            if (!controller.Start(argProperties["execute"] != null))
+            {
+                return 1;
+            }
+            controller.Join();
+            return controller.TransporterModel.Abort ? 1 : 0;
         }
     }
 }
