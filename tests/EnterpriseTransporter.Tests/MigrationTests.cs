@@ -176,5 +176,31 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal(1, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM BASWLANConfigurations WHERE WLANConfigurationId = " + baseId));
             }
         }
+
+        [Fact]
+        public void OptionsMoveAUserWithWarningsInTurboModeAndTriggerASlowSync()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESSource", SourceUser(901, "o1@example.com") + "UPDATE UserStats SET Status = 5 WHERE UserConfigId = 901;" +
+                             "INSERT INTO SyncUserState (UserConfigId, SyncUserStateTypeId, State) VALUES (901, 2, 7), (901, 1, 7);"))
+            {
+                string path = Domains.Manifest("o1@example.com");
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(path, Domains.Xsd);
+                manifest.SetIgnoreWarningsOption(true);
+                manifest.SetTurboOption(true);
+                manifest.SetTriggerSlowSyncOption(true);
+                manifest.Save();
+
+                Dictionary<string, BlackBerryUser> moved = Domains.Run(Domains.Controller(sql, path), true);
+
+                Assert.Equal(ValidationState.Warnings, moved["o1@example.com"].ValidationState);
+                Assert.True(moved["o1@example.com"].Complete, moved["o1@example.com"].StateDetails);
+                object id = Domains.Scalar(sql, "BESDest", "SELECT Id FROM UserConfig WHERE MailboxSMTPAddr = 'o1@example.com'");
+                Assert.Equal(107, Domains.Scalar(sql, "BESDest", "SELECT State FROM SyncUserState WHERE SyncUserStateTypeId = 2 AND UserConfigId = " + id));
+                Assert.Equal(7, Domains.Scalar(sql, "BESDest", "SELECT State FROM SyncUserState WHERE SyncUserStateTypeId = 1 AND UserConfigId = " + id));
+                Assert.Equal(0, Domains.Scalar(sql, "BESDest", "SELECT COUNT(1) FROM ITAdminQueue WHERE UserConfigId = " + id));
+            }
+        }
     }
 }
