@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using netDumbster.smtp;
+using Xunit;
+
+namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
+{
+    /// <summary>
+    /// The notification e-mail that each user moved by a non-bulk run gets.
+    /// </summary>
+    public class EmailTests
+    {
+        [Fact]
+        public void EachMovedUserIsToldItsOwnServer()
+        {
+            using (SimpleSmtpServer smtp = Configuration.Configure().WithRandomPort().Build())
+            using (SqlServerStandIn sql = new SqlServerStandIn(
+                "BESDest", "INSERT INTO ServerConfig (Id, ServiceName, BESVersion, SRPid) VALUES (2, 'BES-DST-02', '5.0.1.30', 'S33333333');" +
+                           "INSERT INTO ServerCapabilities (ServerConfigId, Capability) VALUES (2, 'Base');" +
+                           "INSERT INTO BASReferences (OwnerReferenceId, OwnerReferenceTypeId, OwnerReferenceTypePlugInId, ReferenceTypeId, ReferenceTypePlugInId, ReferenceId)" +
+                           " VALUES (902, 1, 0, 2, 1, 2);"))
+            {
+                string path = Domains.Manifest();
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(path, Domains.Xsd);
+                manifest.SetTurboOption(true);
+                DataTable users = manifest.GetUserDataTable(null);
+                users.Rows.Add("alice@example.com", "", "BES-SRC-01", "BES-DST-01", "", "", "", "", "");
+                users.Rows.Add("bob@example.com", "", "BES-SRC-01", "BES-DST-02", "", "", "", "", "");
+                manifest.UpdateUsersFromDataGrid(users);
+                manifest.Save();
+
+                UmtController controller = Domains.Controller(sql, path);
+                PropertiesModel.Instance.Set("noticeEmailEnabled", "true");
+                PropertiesModel.Instance.Set("smtpServer", "127.0.0.1");
+                PropertiesModel.Instance.Set("smtpPort", smtp.Configuration.Port.ToString());
+                PropertiesModel.Instance.Set("noticeSmtpFrom", "admin@example.com");
+                PropertiesModel.Instance.Set("noticeSmtpBody", "Your BlackBerry now uses %DEST_BES_NAME%.");
+                Dictionary<string, BlackBerryUser> moved = Domains.Run(controller, true);
+
+                Assert.All(moved.Values, user => Assert.True(user.Complete, user.StateDetails));
+                Dictionary<string, string> bodies = smtp.ReceivedEmail.ToDictionary(
+                    mail => mail.ToAddresses[0].Address, mail => mail.MessageParts[0].BodyData.Trim());
+                Assert.Equal("Your BlackBerry now uses BES-DST-01.", bodies["alice@example.com"]);
+                Assert.Equal("Your BlackBerry now uses BES-DST-02.", bodies["bob@example.com"]);
+            }
+        }
+    }
+}
