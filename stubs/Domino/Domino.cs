@@ -6,7 +6,8 @@
 //    and whose Directory= names the data folder;
 //  - an ID file holds the lines "UserName=<name>" and "Password=<password>";
 //  - each Domino server is a folder under the data folder, named after the server;
-//  - a database is a folder under its server folder (file name with \ or / as separators);
+//  - a database is a folder under its server folder (file name with \ or / as separators, ".nsf"
+//    implied, names matched whatever their case);
 //  - a document is a file <NoteID>.note in its database folder, one "Item=Value" line per item.
 // A server folder that exists is one the user can reach, and reaching it grants the rights.
 using System;
@@ -169,9 +170,25 @@ namespace Domino
             this.fileName = fileName;
         }
 
+        /// <summary>
+        /// The database's folder: as Domino does, names match whatever their case and ".nsf" is implied
+        /// </summary>
         internal string Folder
         {
-            get { return Path.Combine(session.ServerFolder(server), NotesSession.LocalPath(fileName)); }
+            get
+            {
+                string path = session.ServerFolder(server);
+                string[] parts = fileName.Split(new[] { '\\', '/' }, StringSplitOptions.RemoveEmptyEntries);
+                for (int i = 0; i < parts.Length; i++)
+                {
+                    string part = i == parts.Length - 1 && Path.GetExtension(parts[i]).Length == 0 ? parts[i] + ".nsf" : parts[i];
+                    string match = Directory.Exists(path)
+                        ? Directory.GetFileSystemEntries(path).Select(Path.GetFileName).FirstOrDefault(n => string.Equals(n, part, StringComparison.OrdinalIgnoreCase))
+                        : null;
+                    path = Path.Combine(path, match ?? part);
+                }
+                return path;
+            }
         }
 
         public string Server

@@ -18,7 +18,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         public NotesTests()
         {
             data = Install();
-            Document("SRV1/bes/BlackBerryProfiles/1A.note", "Form=StateDBsToDelete", @"del_StateDBName=BlackBerry\alice.nsf");
+            Document("SRV1/bes/BlackBerryProfiles.nsf/1A.note", "Form=StateDBsToDelete", @"del_StateDBName=BlackBerry\alice.nsf");
             Document("SRV1/BlackBerry/alice.nsf/2B.note", "Form=State");
             Directory.CreateDirectory(Path.Combine(data, "SRV2"));
 
