@@ -6,8 +6,8 @@ using Xunit;
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
 {
     /// <summary>
-    /// Group, IT policy and software configuration assignments after a move, through the BAS web
-    /// service of a 5.0.1 destination.
+    /// Group, IT policy and software configuration assignments after a move: through the BAS web
+    /// service for a 5.0.1 destination, through the BUA client below that.
     /// </summary>
     public class AssignmentTests
     {
@@ -22,7 +22,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             manifest.UpdateUsersFromDataGrid(users);
             manifest.Save();
 
-            return Domains.Run(Domains.Controller(sql, path, "/basusername=admin", "/baspassword=secret"), true)[email];
+            UmtController controller = Domains.Controller(sql, path, "/basusername=admin", "/baspassword=secret");
+            PropertiesModel.Instance.Set("buapath", SqlServerStandIn.RepoPath("stubs/BESUserAdminClient/bin/Debug/net48"));
+            return Domains.Run(controller, true)[email];
         }
 
         [Fact]
@@ -31,6 +33,18 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             using (SqlServerStandIn sql = new SqlServerStandIn())
             {
                 BlackBerryUser user = MoveWithAssignments(sql, "carol@example.com");
+                Assert.Equal(BasValidationState.Success, BasCommand.TestCallResult);
+                Assert.True(user.Complete, user.StateDetails);
+                Assert.DoesNotContain("BasAssignments", user.StateDetails);
+            }
+        }
+
+        [Fact]
+        public void BuaClientAssignsBelowSchema501()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESDest", "UPDATE ServerConfig SET BESVersion = '5.0.0.10';"))
+            {
+                BlackBerryUser user = MoveWithAssignments(sql, "bob@example.com");
                 Assert.Equal(BasValidationState.Success, BasCommand.TestCallResult);
                 Assert.True(user.Complete, user.StateDetails);
                 Assert.DoesNotContain("BasAssignments", user.StateDetails);

@@ -148,7 +148,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
             info.FileName = filename;
             info.CreateNoWindow = true;
             info.UseShellExecute = false;
-            info.WorkingDirectory = BasCommand.BuaPath;
+            info.WorkingDirectory = BasCommand.BuaPath.TrimEnd('\\');
             info.Arguments = arguments + authOptions;
             info.RedirectStandardError = true;
 
