@@ -377,9 +377,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     {
                         buttonMigrateAbort.Enabled = false;
                         Log.ConsoleWarning("Shutdown selected...");
+                        hardshutdown = true;
                         transporterModel.Stop(ShutdownType.Hard);
                         toolStripStatusLabel1.Text = "Shutting down...";
-                        hardshutdown = true;
                     }
 
                     e.Cancel = true;       // cancel the closure if we choose to shutdown next
