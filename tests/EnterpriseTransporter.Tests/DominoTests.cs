@@ -52,5 +52,19 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Contains("Unable to verify Source BBSD", users["bob@example.com"].StateDetails);
             }
         }
+
+        [Fact]
+        public void RollbackRemovesTheReplica()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", Notes,
+                "BESDest", Notes + "CREATE TRIGGER FailMove BEFORE INSERT ON UserConfig BEGIN SELECT RAISE(ABORT, 'disk full'); END;"))
+            {
+                Dictionary<string, BlackBerryUser> users = Domains.Run(Domains.Controller(sql, Domains.Manifest("alice@example.com"), "/dominopassword=secret"), true);
+
+                Assert.False(users["alice@example.com"].Complete);
+                Assert.False(Directory.Exists(Path.Combine(data, "BES-DST-01", "BlackBerry", "alice.nsf")));
+                Assert.True(File.Exists(Path.Combine(data, "BES-SRC-01", "BlackBerry", "alice.nsf", "1A.note")));
+            }
+        }
     }
 }

@@ -53,14 +53,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             this.labelPrompt.Location = new Point(7, 18);
             this.labelPrompt.Name = "labelPrompt";
-            this.labelPrompt.Size = new Size(360, 28);
+            this.labelPrompt.Size = new Size(360, 42);
             this.labelPrompt.TabIndex = 0;
             this.labelPrompt.Text = "Enter the password of the Notes ID used to validate and replicate the BlackBerry state databases.";
             //
             // label1
             //
             this.label1.AutoSize = true;
-            this.label1.Location = new Point(7, 55);
+            this.label1.Location = new Point(7, 69);
             this.label1.Name = "label1";
             this.label1.Size = new Size(56, 13);
             this.label1.TabIndex = 1;
@@ -68,7 +68,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             // textBoxPassword
             //
-            this.textBoxPassword.Location = new Point(79, 52);
+            this.textBoxPassword.Location = new Point(79, 66);
             this.textBoxPassword.Name = "textBoxPassword";
             this.textBoxPassword.PasswordChar = '*';
             this.textBoxPassword.Size = new Size(215, 20);
@@ -78,7 +78,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             // label2
             //
             this.label2.AutoSize = true;
-            this.label2.Location = new Point(7, 81);
+            this.label2.Location = new Point(7, 95);
             this.label2.Name = "label2";
             this.label2.Size = new Size(46, 13);
             this.label2.TabIndex = 3;
@@ -86,14 +86,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             // textBoxIdFile
             //
-            this.textBoxIdFile.Location = new Point(79, 78);
+            this.textBoxIdFile.Location = new Point(79, 92);
             this.textBoxIdFile.Name = "textBoxIdFile";
             this.textBoxIdFile.Size = new Size(215, 20);
             this.textBoxIdFile.TabIndex = 4;
             //
             // buttonBrowse
             //
-            this.buttonBrowse.Location = new Point(300, 76);
+            this.buttonBrowse.Location = new Point(300, 90);
             this.buttonBrowse.Name = "buttonBrowse";
             this.buttonBrowse.Size = new Size(67, 23);
             this.buttonBrowse.TabIndex = 5;
@@ -111,7 +111,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             this.groupBox1.Controls.Add(this.buttonBrowse);
             this.groupBox1.Location = new Point(12, 12);
             this.groupBox1.Name = "groupBox1";
-            this.groupBox1.Size = new Size(375, 110);
+            this.groupBox1.Size = new Size(375, 124);
             this.groupBox1.TabIndex = 0;
             this.groupBox1.TabStop = false;
             this.groupBox1.Text = "Lotus Notes";
@@ -120,7 +120,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             this.buttonOK.DialogResult = DialogResult.OK;
             this.buttonOK.Enabled = false;
-            this.buttonOK.Location = new Point(231, 128);
+            this.buttonOK.Location = new Point(231, 142);
             this.buttonOK.Name = "buttonOK";
             this.buttonOK.Size = new Size(75, 23);
             this.buttonOK.TabIndex = 1;
@@ -131,7 +131,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             // buttonCancel
             //
             this.buttonCancel.DialogResult = DialogResult.Cancel;
-            this.buttonCancel.Location = new Point(312, 128);
+            this.buttonCancel.Location = new Point(312, 142);
             this.buttonCancel.Name = "buttonCancel";
             this.buttonCancel.Size = new Size(75, 23);
             this.buttonCancel.TabIndex = 2;
@@ -149,7 +149,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             this.AutoScaleDimensions = new SizeF(6F, 13F);
             this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this.buttonCancel;
-            this.ClientSize = new Size(399, 160);
+            this.ClientSize = new Size(399, 174);
             this.Controls.Add(this.groupBox1);
             this.Controls.Add(this.buttonOK);
             this.Controls.Add(this.buttonCancel);
