@@ -16,6 +16,15 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         public static readonly string Xsd = SqlServerStandIn.RepoPath("002_EnterpriseTransporterGUI/System/manifest.xsd");
 
         /// <summary>
+        /// A second BES server of the destination domain, BES-DST-02, with its BAS server reference
+        /// </summary>
+        public const string SecondDestinationServer =
+            "INSERT INTO ServerConfig (Id, ServiceName, BESVersion, SRPid) VALUES (2, 'BES-DST-02', '5.0.1.30', 'S11111111');" +
+            "INSERT INTO ServerCapabilities (ServerConfigId, Capability) VALUES (2, 'Base');" +
+            "INSERT INTO BASReferences (OwnerReferenceId, OwnerReferenceTypeId, OwnerReferenceTypePlugInId, ReferenceTypeId, ReferenceTypePlugInId, ReferenceId)" +
+            " VALUES (902, 1, 0, 2, 1, 2);";
+
+        /// <summary>
         /// A manifest for the example domains holding the given users, to be moved to BES-DST-01
         /// </summary>
         public static string Manifest(params string[] emails)

@@ -82,10 +82,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         public void BulkMigrationMovesEveryUserOfTheSourceServer()
         {
             using (SqlServerStandIn sql = new SqlServerStandIn(
-                "BESDest", "INSERT INTO ServerConfig (Id, ServiceName, BESVersion, SRPid) VALUES (2, 'BES-DST-02', '5.0.1.30', 'S11111111');" +
-                           "INSERT INTO ServerCapabilities (ServerConfigId, Capability) VALUES (2, 'Base');" +
-                           "INSERT INTO BASReferences (OwnerReferenceId, OwnerReferenceTypeId, OwnerReferenceTypePlugInId, ReferenceTypeId, ReferenceTypePlugInId, ReferenceId)" +
-                           " VALUES (902, 1, 0, 2, 1, 2);"))
+                "BESDest", Domains.SecondDestinationServer))
             {
                 string path = Domains.Manifest();
                 ManifestModel manifest = new ManifestModel();

@@ -1178,7 +1178,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             }
         }
 
-        private static bool EqualByteArray(byte[] lefty, byte[] righty)
+        internal static bool EqualByteArray(byte[] lefty, byte[] righty)
         {
             Boolean result = false;
             if (lefty.Length == righty.Length)

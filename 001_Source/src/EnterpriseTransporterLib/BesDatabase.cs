@@ -561,28 +561,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             foreach (DataRow row in rows)
             {
                 if (!row.IsNull("PolicyPublicKey") && !row.IsNull("PolicyPrivateKey") &&
-                    SameBytes((byte[])row["PolicyPublicKey"], publicKey) && SameBytes((byte[])row["PolicyPrivateKey"], privateKey))
+                    UserMigrationHandler.EqualByteArray((byte[])row["PolicyPublicKey"], publicKey) &&
+                    UserMigrationHandler.EqualByteArray((byte[])row["PolicyPrivateKey"], privateKey))
                 {
                     return (int)row["Id"];
                 }
             }
             return 0;
-        }
-
-        private static bool SameBytes(byte[] a, byte[] b)
-        {
-            if (a.Length != b.Length)
-            {
-                return false;
-            }
-            for (int i = 0; i < a.Length; i++)
-            {
-                if (a[i] != b[i])
-                {
-                    return false;
-                }
-            }
-            return true;
         }
 
         /// <summary>
