@@ -67,7 +67,6 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             //
             // buttonOK
             //
-            this.buttonOK.DialogResult = DialogResult.OK;
             this.buttonOK.Enabled = false;
             this.buttonOK.Location = new Point(231, 151);
             this.buttonOK.Name = "buttonOK";
@@ -220,7 +219,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             {
                 PropertiesModel.Instance.Set("basauthtype", "bas_auth");
             }
-            this.Close();
+            // Set once the credentials are kept: mono closes the dialog as soon as its result is set
+            this.DialogResult = DialogResult.OK;
         }
 
         private void BASConfig_Load(object sender, EventArgs e)

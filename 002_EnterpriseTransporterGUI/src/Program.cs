@@ -59,8 +59,16 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 controller.TransporterModel.Stop(ShutdownType.Soft);
             };
 
-            if (!controller.Start(argProperties["execute"] != null))
+            try
             {
+                if (!controller.Start(argProperties["execute"] != null))
+                {
+                    return 1;
+                }
+            }
+            catch (DominoException)
+            {
+                // Notes has already said why (e.g. no /dominopassword)
                 return 1;
             }
             controller.Join();

@@ -62,7 +62,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 }
             }
 
+            // Under mono a grid that starts empty begins a new row of its own when users are added to it
+            dataGridViewManifest.AllowUserToAddRows = false;
             dialog.ShowDialog();
+            dataGridViewManifest.AllowUserToAddRows = true;
             UpdateUserCount();
         }
 
@@ -107,6 +110,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 comboBoxPbxGateway.Visible = true;
                 labelClassOfService.Visible = true;
                 comboBoxClassOfService.Visible = true;
+                // The designer places the pickers past the right edge of the defaults box: widen it and move what stands beside it
+                int pickersWidth = comboBoxPbxGateway.Right + 8 - groupBox4.Width;
+                groupBox4.Width += pickersWidth;
+                groupBoxAddUsers.Left += pickersWidth;
+                groupBoxBulk.Left += pickersWidth;
+                buttonHelp.Left += pickersWidth;
+                Width += pickersWidth;
                 LoadDestDefaultPbxGateway();
                 LoadDestDefaultClassOfService();
             }
@@ -430,6 +440,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         private void buttonSelectAll_Click(object sender, EventArgs e)
         {
             dataGridViewManifest.SelectAll();
+            // mono's SelectAll selects each cell, not the rows that Apply to selected works on
+            foreach (DataGridViewRow row in dataGridViewManifest.Rows)
+            {
+                row.Selected = true;
+            }
         }
 
         private void buttonClearSelection_Click(object sender, EventArgs e)
@@ -564,6 +579,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     importedUsersCount = 0;
                     badLineFormatCount = 0;
                     duplicateLineCount = 0;
+                    // As with Find Users, the grid starts no new row of its own while users are added
+                    dataGridViewManifest.AllowUserToAddRows = false;
                     while ((readLine = file.ReadLine()) != null)
                     {
                         efmailLine = readLine.Trim("\n\t\r;, ".ToCharArray()).ToLower();
@@ -581,6 +598,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                             importedUsersCount++;
                         }
                     }
+                    dataGridViewManifest.AllowUserToAddRows = true;
                     file.Close();
 
                     UpdateUserCount();

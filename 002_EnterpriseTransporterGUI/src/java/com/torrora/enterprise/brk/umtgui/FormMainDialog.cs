@@ -311,6 +311,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 ExceptionMessageBox emb = new ExceptionMessageBox(message, ex.ToString());
                 emb.ShowDialog();
                 Application.Exit();
+                // Under mono a dialog's own message loop takes the quit that Application.Exit posts, and the main loop runs on
+                Environment.Exit(1);
             }
         }
 
