@@ -472,6 +472,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     MessageBox.Show(this, "Warning: 5.0 destination server detected but BlackBerry User Administration Client not found!\n\nThe BlackBerry User Administration Client must be installed locally in order to assign users to\nGroups, IT Policies, or Software Configurations in a 5.0 domain.\n\nPlease install the BlackBerry User Administration Client or remove any assignments from your manifest\nconfiguration to prevent warnings during the migration process.\n\nIf the BlackBerry User Administration Client is already installed, please refer to the log file to\ndetermine why Enterprise Transporter was unable to detect it.\n\nRefer to the help documentation for more details.", "BlackBerry Administration Service Setup", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
+            // Under mono the closed dialog's grid goes on following the users table that the Report tab shows
+            formManifestDetail.dataGridViewManifest.DataSource = null;
         }
 
         private void checkBoxBulkServerMode_CheckedChanged(object sender, EventArgs e)
