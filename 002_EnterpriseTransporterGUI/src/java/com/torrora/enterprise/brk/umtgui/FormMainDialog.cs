@@ -1593,7 +1593,23 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void applicationDataToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(applicationDirectory);
+            OpenWithDesktop(applicationDirectory);
+        }
+
+        /// <summary>
+        /// Opens a file or folder in the desktop's program for it. Mono's shell execute gives up on a file
+        /// that is not a program before it tries xdg-open, so there xdg-open is started directly.
+        /// </summary>
+        private static void OpenWithDesktop(string path)
+        {
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                System.Diagnostics.Process.Start("xdg-open", "\"" + path.Replace('\\', '/') + "\"");
+            }
+            else
+            {
+                System.Diagnostics.Process.Start(path);
+            }
         }
 
         /// <summary>
@@ -1601,7 +1617,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void viewLogToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            System.Diagnostics.Process.Start(Log.FileName);
+            OpenWithDesktop(Log.FileName);
         }
 
         /// <summary>
