@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Configuration;
 using System.Data;
 using System.IO;
@@ -170,6 +171,133 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 form.Show();
                 Assert.Equal("Something failed", Find<Label>(form, "labelMessage").Text);
                 Assert.Equal("System.Exception: details", Find<TextBox>(form, "textBoxDetails").Text);
+            }
+        }
+
+        /// <summary>
+        /// Drives the next modal dialog of type T once it shows, as a user would; any other dialog that
+        /// shows meanwhile (a message box) is noted and answered OK, so that a test fails instead of waiting
+        /// </summary>
+        private static List<string> WhenShown<T>(Action<T> drive) where T : Form
+        {
+            List<string> others = new List<string>();
+            bool driven = false;
+            Timer timer = new Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                List<Form> open = Application.OpenForms.Cast<Form>().ToList();
+                foreach (Form other in open.Where(f => f.Modal && !(f is T)))
+                {
+                    others.Add(string.Join(" ", other.Controls.Cast<Control>().Select(c => c.Text)));
+                    other.DialogResult = DialogResult.OK;
+                }
+                T dialog = open.OfType<T>().FirstOrDefault(f => f.Visible);
+                if (!driven && dialog != null)
+                {
+                    driven = true;
+                    // Posted, so that this tick ends and the timer goes on answering message boxes
+                    dialog.BeginInvoke((Action)(() => drive(dialog)));
+                }
+                else if (driven && dialog == null)
+                {
+                    timer.Dispose();
+                }
+            };
+            timer.Start();
+            return others;
+        }
+
+        [Fact]
+        public void ManifestDetailsSavesFoundUsersWithTheDefaultsAppliedToAll()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(Domains.Manifest(), Domains.Xsd);
+                using (FormUserConfig form = new FormUserConfig(manifest, new DatabaseModel()))
+                {
+                    form.Show();
+                    WhenShown<FormFindUsers>(find =>
+                    {
+                        Type(find, "textBoxSearch", "example.com");
+                        Click(find, "buttonSearch");
+                        foreach (ListViewItem item in Find<ListView>(find, "listViewUsers").Items)
+                        {
+                            item.Selected = true;
+                        }
+                        Click(find, "buttonAdd");
+                        find.Close();
+                    });
+                    Click(form, "buttonFindUsers");
+
+                    // Under mono the grid of an empty manifest began a row of its own and hid the last user found
+                    DataGridView grid = Find<DataGridView>(form, "dataGridViewManifest");
+                    Assert.Equal(4, grid.Rows.Count);
+                    Find<ComboBox>(form, "comboBoxGroups").SelectedItem = "Sales";
+                    Click(form, "buttonSelectAll");
+                    Click(form, "buttonApplyToSelected");
+                    Click(form, "buttonDone");
+                    Assert.Equal(DialogResult.OK, form.DialogResult);
+                }
+                Assert.Equal(new[] { "alice@example.com", "bob@example.com", "carol@example.com" },
+                             manifest.GetUsers(null).Select(u => u.Email).OrderBy(e => e));
+                Assert.All(manifest.GetUsers(null), u => Assert.Equal("Sales", u.DestGroup));
+            }
+        }
+
+        [Fact]
+        public void ManifestDetailsShowsTheMvsPickersInsideTheDefaults()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", MigrationTests.Mvs, "BESDest", MigrationTests.Mvs +
+                "INSERT INTO PBXGateways (Id, Name) VALUES (7, 'PBX-East'); INSERT INTO ClassOfServices (Id, Name) VALUES (8, 'Standard Voice');"))
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(Domains.Manifest(), Domains.Xsd);
+                manifest.SetMigrateMvsOption(true);
+                using (FormUserConfig form = new FormUserConfig(manifest, new DatabaseModel()))
+                {
+                    form.Show();
+                    GroupBox defaults = Find<GroupBox>(form, "groupBox4");
+                    foreach (string name in new[] { "comboBoxPbxGateway", "comboBoxClassOfService" })
+                    {
+                        ComboBox picker = Find<ComboBox>(form, name);
+                        Assert.True(picker.Visible && picker.Right <= defaults.ClientSize.Width, name + " ends at " + picker.Right);
+                    }
+                    Assert.True(defaults.Right <= Find<GroupBox>(form, "groupBoxAddUsers").Left);
+                    Assert.Contains("PBX-East", Find<ComboBox>(form, "comboBoxPbxGateway").Items.Cast<object>());
+                }
+            }
+        }
+
+        [Fact]
+        public void BasCredentialsAreKeptWithoutAWarning()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
+                PropertiesModel.Instance.Remove("basusername");
+                PropertiesModel.Instance.Remove("baspassword");
+                List<string> warnings;
+                using (BASConfig form = new BASConfig(new DatabaseModel()))
+                {
+                    warnings = WhenShown<BASConfig>(dialog =>
+                    {
+                        Type(dialog, "basUsernameTextBox", "admin");
+                        Type(dialog, "basPasswordTextBox", "secret");
+                        Type(dialog, "basDomainTextBox", "EXAMPLE");
+                        Click(dialog, "buttonOK");
+                    });
+                    Assert.Equal(DialogResult.OK, form.ShowDialog());
+                }
+                Assert.Empty(warnings);
+                Assert.Equal("admin", PropertiesModel.Instance["basusername"]);
+                Assert.Equal("secret", PropertiesModel.Instance["baspassword"]);
+                Assert.Equal("ad_auth", PropertiesModel.Instance["basauthtype"]);
             }
         }
 

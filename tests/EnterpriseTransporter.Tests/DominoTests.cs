@@ -12,7 +12,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
     /// </summary>
     public sealed class DominoTests : IDisposable
     {
-        private const string Notes = "UPDATE ServerConfig SET MailStoreType = 1;" +
+        internal const string Notes = "UPDATE ServerConfig SET MailStoreType = 1;" +
             "UPDATE UserConfig SET MailStoreDisplayName = 'BlackBerry\\' || substr(MailboxSMTPAddr, 1, instr(MailboxSMTPAddr, '@') - 1) || '.nsf';";
         private readonly string data;
 

@@ -118,16 +118,20 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             }
         }
 
+        /// <summary>
+        /// The MVS tables of a domain
+        /// </summary>
+        internal const string Mvs = "CREATE TABLE SIPUsers (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserConfigId int NOT NULL, SIPPbxId int, SIPClassOfServiceId int);" +
+                                    "CREATE TABLE SIPUserCallFilteringLists (Id INTEGER PRIMARY KEY AUTOINCREMENT, SIPUserId int NOT NULL, Number nvarchar(50), DisplayOrder int);";
+
         [Fact]
         public void MvsUserMovesWithItsPbxGatewayAndClassOfService()
         {
-            const string mvs = "CREATE TABLE SIPUsers (Id INTEGER PRIMARY KEY AUTOINCREMENT, UserConfigId int NOT NULL, SIPPbxId int, SIPClassOfServiceId int);" +
-                               "CREATE TABLE SIPUserCallFilteringLists (Id INTEGER PRIMARY KEY AUTOINCREMENT, SIPUserId int NOT NULL, Number nvarchar(50), DisplayOrder int);";
             using (SqlServerStandIn sql = new SqlServerStandIn(
-                "BESSource", mvs + SourceUser(701, "v1@example.com") +
+                "BESSource", Mvs + SourceUser(701, "v1@example.com") +
                              "INSERT INTO SIPUsers (Id, UserConfigId, SIPPbxId, SIPClassOfServiceId) VALUES (5, 701, 1, 1);" +
                              "INSERT INTO SIPUserCallFilteringLists (SIPUserId, Number, DisplayOrder) VALUES (5, '5550100', 1);",
-                "BESDest", mvs + "INSERT INTO PBXGateways (Id, Name) VALUES (7, 'PBX-East'); INSERT INTO ClassOfServices (Id, Name) VALUES (8, 'Standard Voice');"))
+                "BESDest", Mvs + "INSERT INTO PBXGateways (Id, Name) VALUES (7, 'PBX-East'); INSERT INTO ClassOfServices (Id, Name) VALUES (8, 'Standard Voice');"))
             {
                 string path = Domains.Manifest();
                 ManifestModel manifest = new ManifestModel();

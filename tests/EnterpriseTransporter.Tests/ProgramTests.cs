@@ -4,6 +4,7 @@ using System.IO;
 using System.Text.RegularExpressions;
 using System.Xml;
 using System.Xml.Schema;
+using Microsoft.Win32;
 using Xunit;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
@@ -73,6 +74,31 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Contains("START USER SUMMARY", output);
                 Assert.Contains("{bob@example.com} \t\t\t ValidationCompleteSuccess", output);
                 Assert.Contains("{nobody@example.com} \t\t\t ValidationFailed", output);
+            }
+        }
+
+        [Fact]
+        public void ConsoleNotesRunWithoutItsPasswordEndsWithExitCodeOne()
+        {
+            NotesTests.Install();
+            // Mono writes a registry change out a few seconds later; the program runs at once
+            using (RegistryKey notes = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Lotus\Notes", true))
+            {
+                notes.Flush();
+            }
+            try
+            {
+                using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", DominoTests.Notes, "BESDest", DominoTests.Notes))
+                {
+                    string output;
+                    Assert.True(Run(sql, out output, "/console", "/preview", "/manifestPath=" + Domains.Manifest("alice@example.com")) == 1, output);
+                    Assert.Contains("Notes Error: Password has not been provided!", output);
+                    Assert.DoesNotContain("Unhandled Exception", output);
+                }
+            }
+            finally
+            {
+                Registry.SetValue(NotesTests.NotesKey, "Path", "");
             }
         }
     }

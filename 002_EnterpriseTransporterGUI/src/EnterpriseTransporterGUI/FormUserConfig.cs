@@ -507,6 +507,16 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             {
                 bool EmptyDestinationTarget = false;
 
+                // Under mono the grid keeps a new row it started when the new row was entered; untouched, it is dropped as on .NET
+                // (the grid first leaves it, or it starts another one on the new binding)
+                dataGridViewManifest.CurrentCell = null;
+                foreach (DataRowView view in usersTable.DefaultView)
+                {
+                    if (view.IsNew && view["Email"] == DBNull.Value)
+                    {
+                        view.CancelEdit();
+                    }
+                }
                 dataGridViewManifest.DataSource = usersTable;
 
                 int rows = dataGridViewManifest.RowCount;
