@@ -209,7 +209,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         }
 
         [Fact]
-        public void ManifestDetailsSavesFoundUsersWithTheDefaultsAppliedToAll()
+        public void ManifestDetailsSavesFoundUsersWithTheDefaultsAppliedToAllButTheDeletedOne()
         {
             using (SqlServerStandIn sql = new SqlServerStandIn())
             {
@@ -217,6 +217,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
                 ManifestModel manifest = new ManifestModel();
                 manifest.Load(Domains.Manifest(), Domains.Xsd);
+                string deleted;
                 using (FormUserConfig form = new FormUserConfig(manifest, new DatabaseModel()))
                 {
                     form.Show();
@@ -239,10 +240,15 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     Find<ComboBox>(form, "comboBoxGroups").SelectedItem = "Sales";
                     Click(form, "buttonSelectAll");
                     Click(form, "buttonApplyToSelected");
+                    // Under mono Delete Selected took another user off the grid and kept the selected one
+                    deleted = grid.Rows[0].Cells["Email"].Value.ToString();
+                    grid.ClearSelection();
+                    grid.Rows[0].Selected = true;
+                    Click(form, "buttonDelete");
                     Click(form, "buttonDone");
                     Assert.Equal(DialogResult.OK, form.DialogResult);
                 }
-                Assert.Equal(new[] { "alice@example.com", "bob@example.com", "carol@example.com" },
+                Assert.Equal(new[] { "alice@example.com", "bob@example.com", "carol@example.com" }.Where(e => e != deleted),
                              manifest.GetUsers(null).Select(u => u.Email).OrderBy(e => e));
                 Assert.All(manifest.GetUsers(null), u => Assert.Equal("Sales", u.DestGroup));
             }

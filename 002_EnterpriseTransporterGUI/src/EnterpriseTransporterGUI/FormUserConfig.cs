@@ -460,7 +460,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 // prevent the "new row" from being deleted, as it causes an exception.
                 if (!row.IsNewRow)
                 {
-                    dataGridViewManifest.Rows.Remove(row);
+                    // mono's bound grid removes only its own row, not the user behind it
+                    ((DataRowView)row.DataBoundItem).Delete();
                 }
             }
             UpdateUserCount();

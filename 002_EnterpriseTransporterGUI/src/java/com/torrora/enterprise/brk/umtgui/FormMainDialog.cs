@@ -458,7 +458,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         private void buttonManifestDetails_Click(object sender, EventArgs e)
         {
             FormUserConfig formManifestDetail = new FormUserConfig(manifestModel, databaseModel);
-            if (formManifestDetail.ShowDialog() == DialogResult.OK)
+            if (formManifestDetail.ShowDialog(this) == DialogResult.OK)
             {
                 Step4Clear();
                 Step4Enable();
