@@ -255,6 +255,40 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         }
 
         [Fact]
+        public void ManifestDetailsAddsTheUsersTypedIntoTheNewRowAndDropsAnEmptyOne()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
+                ManifestModel manifest = new ManifestModel();
+                manifest.Load(Domains.Manifest(), Domains.Xsd);
+                using (FormUserConfig form = new FormUserConfig(manifest, new DatabaseModel()))
+                {
+                    form.Show();
+                    // Under mono entering the new row of an empty grid ended the program (NoNullAllowedException on Email)
+                    DataGridView grid = Find<DataGridView>(form, "dataGridViewManifest");
+                    foreach (string email in new[] { "dana@north.test", "eli@north.test", "fay@north.test" })
+                    {
+                        // Under mono the grid followed the list from the first user to the last one and the address replaced it
+                        grid.CurrentCell = grid["Email", 0];
+                        grid.CurrentCell = grid["Email", grid.NewRowIndex];
+                        grid.BeginEdit(true);
+                        grid.EditingControl.Text = email;
+                        grid.CurrentCell = grid["DestinationServer", grid.NewRowIndex];
+                    }
+                    grid.CurrentCell = grid["Email", grid.NewRowIndex];
+                    grid.CurrentCell = grid["Email", 0];
+                    Assert.Equal("3", Find<TextBox>(form, "textBoxUserCount").Text);
+                    Click(form, "buttonDone");
+                    Assert.Equal(DialogResult.OK, form.DialogResult);
+                }
+                Assert.Equal(new[] { "dana@north.test", "eli@north.test", "fay@north.test" }, manifest.GetUsers(null).Select(u => u.Email).OrderBy(e => e));
+                Assert.All(manifest.GetUsers(null), u => Assert.Equal("BES-DST-01", u.DestServiceName));
+            }
+        }
+
+        [Fact]
         public void ManifestDetailsShowsTheMvsPickersInsideTheDefaults()
         {
             using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", MigrationTests.Mvs, "BESDest", MigrationTests.Mvs +

@@ -25,7 +25,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle7 = new System.Windows.Forms.DataGridViewCellStyle();
             System.Windows.Forms.DataGridViewCellStyle dataGridViewCellStyle8 = new System.Windows.Forms.DataGridViewCellStyle();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(FormUserConfig));
-            this.dataGridViewManifest = new System.Windows.Forms.DataGridView();
+            this.dataGridViewManifest = new UsersGridView();
             this.Email = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.DisplayName = new System.Windows.Forms.DataGridViewTextBoxColumn();
             this.SourceServer = new System.Windows.Forms.DataGridViewTextBoxColumn();
@@ -122,6 +122,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             this.dataGridViewManifest.TabIndex = 0;
             this.dataGridViewManifest.VirtualMode = true;
             this.dataGridViewManifest.CellBeginEdit += new System.Windows.Forms.DataGridViewCellCancelEventHandler(this.dataGridViewManifest_CellBeginEdit);
+            this.dataGridViewManifest.CellValuePushed += new System.Windows.Forms.DataGridViewCellValueEventHandler(this.dataGridViewManifest_CellValuePushed);
             this.dataGridViewManifest.CellFormatting += new System.Windows.Forms.DataGridViewCellFormattingEventHandler(this.dataGridViewManifest_CellFormatting);
             this.dataGridViewManifest.DataError += new System.Windows.Forms.DataGridViewDataErrorEventHandler(this.dataGridViewManifest_DataError);
             this.dataGridViewManifest.NewRowNeeded += new System.Windows.Forms.DataGridViewRowEventHandler(this.dataGridViewManifest_NewRowNeeded);

@@ -508,16 +508,6 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             {
                 bool EmptyDestinationTarget = false;
 
-                // Under mono the grid keeps a new row it started when the new row was entered; untouched, it is dropped as on .NET
-                // (the grid first leaves it, or it starts another one on the new binding)
-                dataGridViewManifest.CurrentCell = null;
-                foreach (DataRowView view in usersTable.DefaultView)
-                {
-                    if (view.IsNew && view["Email"] == DBNull.Value)
-                    {
-                        view.CancelEdit();
-                    }
-                }
                 dataGridViewManifest.DataSource = usersTable;
 
                 int rows = dataGridViewManifest.RowCount;
@@ -840,6 +830,96 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 e.Row.Cells["DestinationGroup"].Value = destGroup;
                 e.Row.Cells["DestinationSWConfig"].Value = destSWConfig;
             }
+        }
+
+        private void dataGridViewManifest_CellValuePushed(object sender, DataGridViewCellValueEventArgs e)
+        {
+            // an address typed into the grid's new row while that row is the grid's own (mono): add the user
+            string email = e.Value as string;
+            if (e.ColumnIndex == Email.Index && !string.IsNullOrEmpty(email) && !usersTable.Rows.Contains(email))
+            {
+                if (checkBoxUseTargetsForNew.Checked)
+                {
+                    usersTable.Rows.Add(email, null, null, destServiceName, destITPolicy, destGroup, destSWConfig);
+                }
+                else
+                {
+                    usersTable.Rows.Add(email);
+                }
+                UpdateUserCount();
+            }
+        }
+    }
+
+    /// <summary>
+    /// The grid of users.  Mono's DataGridView adds a row to the bound list as soon as its new row is entered,
+    /// and loses or commits it empty as the current cell moves.  Here the new row stays the grid's own until
+    /// its edit ends; the typed value then goes to CellValuePushed.  On .NET the new row is bound as soon as
+    /// it is entered, so nothing is pushed there.
+    /// </summary>
+    internal class UsersGridView : DataGridView
+    {
+        protected override void OnUserAddedRow(DataGridViewRowEventArgs e)
+        {
+            if (e.Row.DataBoundItem != null)
+            {
+                base.OnUserAddedRow(e);
+            }
+        }
+
+        protected override bool SetCurrentCellAddressCore(int columnIndex, int rowIndex, bool setAnchorCellAddress, bool validateCurrentCell, bool throughMouseClick)
+        {
+            PushNewRowValue(true);
+            if (rowIndex > 0 && rowIndex == NewRowIndex && DataSource != null)
+            {
+                // the new row has no place in the list: go to the last user first, as entering the new row
+                // moves the list there and the grid follows the list to that user
+                BindingContext[DataSource, DataMember].Position = rowIndex - 1;
+            }
+            return base.SetCurrentCellAddressCore(columnIndex, rowIndex, setAnchorCellAddress, validateCurrentCell, throughMouseClick);
+        }
+
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            PushNewRowValue(true);
+            base.OnMouseDown(e);
+        }
+
+        protected override void OnLeave(EventArgs e)
+        {
+            PushNewRowValue(false);
+            base.OnLeave(e);
+        }
+
+        protected override bool ProcessDataGridViewKey(KeyEventArgs e)
+        {
+            if (e.KeyCode == Keys.Return && PushNewRowValue(true))
+            {
+                return true;
+            }
+            return base.ProcessDataGridViewKey(e);
+        }
+
+        /// <summary>
+        /// Ends the edit of the grid's own new row and pushes the typed value.
+        /// </summary>
+        /// <param name="focus">whether the grid keeps the focus that its editing control had</param>
+        /// <returns>true when there was such an edit</returns>
+        private bool PushNewRowValue(bool focus)
+        {
+            if (!IsCurrentCellInEditMode || CurrentCell.RowIndex != NewRowIndex || CurrentRow.DataBoundItem != null)
+            {
+                return false;
+            }
+            DataGridViewCellValueEventArgs e = new DataGridViewCellValueEventArgs(CurrentCell.ColumnIndex, CurrentCell.RowIndex);
+            e.Value = CurrentCell.EditedFormattedValue;
+            CancelEdit();
+            if (focus)
+            {
+                Focus();
+            }
+            OnCellValuePushed(e);
+            return true;
         }
     }
 }
