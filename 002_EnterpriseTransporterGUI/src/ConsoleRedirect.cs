@@ -62,7 +62,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
 
         public int Length
         {
-            get { return logStream.Length; }
+            get
+            {
+                lock (this.waitLock)
+                {
+                    return logStream.Length;
+                }
+            }
         }
 
         public override Encoding Encoding

@@ -350,7 +350,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             executeStateDetails = xmlReader.ReadElementString();
                             Complete = Convert.ToBoolean(xmlReader.ReadElementString(), CultureInfo.InvariantCulture);
                             xmlReader.ReadEndElement();
-                            break;
+                            continue;
                         }
 
                     case "commonData":
@@ -366,7 +366,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             Pin = xmlReader.ReadElementString();
                             ServerDN = xmlReader.ReadElementString();
                             xmlReader.ReadEndElement();
-                            break;
+                            continue;
                         }
 
                     case "sourceDomain":
@@ -384,7 +384,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                             xmlReader.ReadEndElement();
 
-                            break;
+                            continue;
                         }
 
                     case "destinationDomain":
@@ -395,14 +395,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             xmlReader.ReadElementString();
                             xmlReader.ReadElementString();
                             xmlReader.ReadEndElement();
-                            break;
+                            continue;
                         }
 
                     // Job-specific data
                     case "jobInfo":
                         {
                             xmlReader.Skip();
-                            break;
+                            continue;
                         }
 
                     default:
@@ -1191,7 +1191,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             {
                                 validationResults.Add("BBSDMarkedForDeletion", ValidationState.Valid);
                             }
-                            else if (!canDeleteProfilesDocs[destServiceName])
+                            else if (!canDeleteProfilesDocs.ContainsKey(destServiceName) || !canDeleteProfilesDocs[destServiceName])
                             {
                                 validationResults.Add("BBSDMarkedForDeletion", ValidationState.Invalid);
                                 validationMsgs.Add("BBSDMarkedForDeletion", "BBSD marked for deletion on destination. User not authorized to remove the mark");
@@ -1277,7 +1277,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     Log.ConsoleError("Notes session could not be created on the destination: {0}.", server);
                 }
                 state = NotesState.SessionError;
-                serversFailed.Add(server, state);
+                lock (validationLocker)
+                {
+                    if (!serversFailed.ContainsKey(server))
+                    {
+                        serversFailed.Add(server, state);
+                    }
+                }
                 return state;
             }
 

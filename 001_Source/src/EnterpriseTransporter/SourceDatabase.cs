@@ -747,11 +747,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
                 else if (tableName == "SIPUserCallFilteringLists")
                 {
                     int sipUserId = 0;
-                    if (this.MvsVersion == Torrora.Enterprise.Brk.EnterpriseTransporter.MvsVersion.VantageShasta)
+                    if (this.MvsVersion == Torrora.Enterprise.Brk.EnterpriseTransporter.MvsVersion.VantageShasta && pimData.Tables["SIPUser"].Rows.Count > 0)
                     {
                         sipUserId = (int)pimData.Tables["SIPUser"].Rows[0]["Id"];
                     }
-                    else if (this.MvsVersion == Torrora.Enterprise.Brk.EnterpriseTransporter.MvsVersion.Tahoe)
+                    else if (this.MvsVersion == Torrora.Enterprise.Brk.EnterpriseTransporter.MvsVersion.Tahoe && pimData.Tables["SIPUsers"].Rows.Count > 0)
                     {
                         sipUserId = (int)pimData.Tables["SIPUsers"].Rows[0]["Id"];
                     }

@@ -464,7 +464,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 			// since we have to filter duplicate records from the result table of MS-Sql "Union" operation,
 			// and any guids that are identical will be filtered by Union operation
 			UniqueConstraint uniqueConstraint = new UniqueConstraint
-                (new DataColumn[4] 
+                ("SyncRecordStateGuid", new DataColumn[4] 
                     {
                         user.SrcPimSyncData.Tables["SyncRecordState"].Columns["UserConfigID"],
                         user.SrcPimSyncData.Tables["SyncRecordState"].Columns["SyncDbTypeID"],
@@ -472,7 +472,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                         user.SrcPimSyncData.Tables["SyncRecordState"].Columns["Guid"]
                     }
                 );
-            user.SrcPimSyncData.Tables["SyncRecordState"].Constraints.Add(uniqueConstraint);
+            // a retry of the migration finds the constraint there already
+            if (!user.SrcPimSyncData.Tables["SyncRecordState"].Constraints.Contains(uniqueConstraint.ConstraintName))
+            {
+                user.SrcPimSyncData.Tables["SyncRecordState"].Constraints.Add(uniqueConstraint);
+            }
 
             // hold temporary results
             int[] unsupportedOrFilteredSyncFolders = new int[0];
@@ -874,6 +878,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 foreach (DataRow row in table.Rows)
                 {
                     int toBeConvertedTime = 0;
+                    cvPreferences.Clear();
                     row["TransportPreference"] = "VoWLANPREF";
                     //
                     //CV Wi-Fi user preferences
@@ -947,6 +952,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 foreach (DataRow row in table.Rows)
                 {
                     int toBeConvertedTime = 0;
+                    cvPreferences.Clear();
                     row["AllowCallsFromBlockedCallers"] = "True";
                     row["AllowCallsFromBlockedCallersMod"] = "True";
                     //
@@ -1152,10 +1158,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 if (!exists)
                 {
                     int originalExt = 1;
+                    string originalName = name;
                     while (destBaseSets.Select("Type = " + type + " AND Name = '" + name.Replace("'", "''") + "'").Length > 0)
                     {
                         Log.Debug("{{{0}}} Existing different WLANBaseConfigSet found with same name and type: {1}", user.Email, name);
-                        name = name + " (" + originalExt + ")";
+                        name = originalName + " (" + originalExt + ")";
                         originalExt++;
                         if (originalExt >= 100)
                         {

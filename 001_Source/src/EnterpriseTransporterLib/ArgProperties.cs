@@ -24,7 +24,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             public ArgProperties(string[] args)
             {
                 this.Parameters = new StringDictionary();
-                var splitter = new Regex("^-{1,2}|^/|=", RegexOptions.IgnoreCase | RegexOptions.Compiled);
+                var splitter = new Regex("^-{1,2}|^/|(?<=^(?:-{1,2}|/)[^=]*)=", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 var remover = new Regex(@"^['""]?(.*?)['""]?$", RegexOptions.IgnoreCase | RegexOptions.Compiled);
                 string currentKey = null;
                 string[] argRemainder;
@@ -46,8 +46,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                                     this.Parameters.Add(currentKey, argRemainder[0]);
 
-                                    // if we are dealing with the manifest file, append the path if it isn't included
-                                    if (currentKey == "manifestpath" && !argRemainder[0].Contains("\\"))
+                                    // if we are dealing with the manifest file, append the path if it isn't included (no '\' or '/' in it)
+                                    if (currentKey.Equals("manifestpath", StringComparison.OrdinalIgnoreCase) && !argRemainder[0].Contains("\\") && !argRemainder[0].Contains("/"))
                                     {
                                         this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
                                         "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
@@ -88,6 +88,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                                 // chop off any " or ' that start and end the value
                                 argRemainder[2] = remover.Replace(argRemainder[2], "$1");
                                 this.Parameters.Add(currentKey, argRemainder[2]);
+
+                                // the same for the manifest file given with '='
+                                if (currentKey.Equals("manifestpath", StringComparison.OrdinalIgnoreCase) && !argRemainder[2].Contains("\\") && !argRemainder[2].Contains("/"))
+                                {
+                                    this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+                                    "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
+                                    this.Parameters["manifestpath"];
+                                }
                             }
 
                             currentKey = null;

@@ -259,6 +259,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 dataTable.TableName = dt.TableName;
                 ds.Tables.Add(dataTable);
             }
+
+            destConnection.Close();
         }
 
         //
@@ -656,7 +658,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                 sqlCommand.CommandText = cmd;
 
-                int serverRefId = (int)sqlCommand.ExecuteScalar();
+                int serverRefId = Convert.ToInt32(sqlCommand.ExecuteScalar(), CultureInfo.InvariantCulture);
 
                 if (serverRefId > 0)
                 {

@@ -49,16 +49,17 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         }
 
         /// <summary>
-        /// Computes an HMAC hash of the input and returns it as a hexadecimal string
+        /// Computes a SHA1 hash of the input and returns it as a hexadecimal string
         /// </summary>
         /// <param name="input">The string to hash</param>
         /// <returns>Hexadecimal hash string</returns>
         private static string CreateSHA1Hash(string input)
         {
-            HMAC hashAlgorithm = HMAC.Create();
+            SHA1 hashAlgorithm = SHA1.Create();
 
             byte[] data = System.Text.Encoding.ASCII.GetBytes(input);
             byte[] hash = hashAlgorithm.ComputeHash(data);
+            hashAlgorithm.Dispose();
 
             StringBuilder sb = new StringBuilder();
 

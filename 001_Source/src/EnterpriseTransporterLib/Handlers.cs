@@ -13,7 +13,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
     /// </summary>
     internal class SDBReplicationHandler : Handler
     {
-        private Dictionary<int, Notes> notesDict = new Dictionary<int, Notes>();
+        private System.Collections.Concurrent.ConcurrentDictionary<int, Notes> notesDict = new System.Collections.Concurrent.ConcurrentDictionary<int, Notes>();
 
         public SDBReplicationHandler(int workerCount)
             : this(workerCount, null)
@@ -38,7 +38,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 {
                     notesObj.CreateNotesSession();
                 }
-                this.notesDict.Add(i, notesObj);
+                this.notesDict.TryAdd(i, notesObj);
 
                 if (notesObj.Session == null)
                 {
@@ -93,7 +93,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             {
                 Marshal.ReleaseComObject(this.notesDict[threadIndex].Session);
             }
-            this.notesDict.Remove(threadIndex);
+            this.notesDict.TryRemove(threadIndex, out _);
             GC.Collect();
         }
 

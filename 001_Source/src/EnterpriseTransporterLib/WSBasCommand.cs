@@ -18,8 +18,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
         static WSBasCommand()
         {
-            // Accept certificates with an untrusted root - only used for hosts that have 
-            // certificates with unknown issuer trust chain.
+            // Accept certificates with an untrusted root only for the hosts listed in
+            // certValidationExcludedHosts (certificates with unknown issuer trust chain).
             System.Net.ServicePointManager.ServerCertificateValidationCallback +=
                 X509Utilities.ValidateCertIgnoreUntrustedRoot;
 
@@ -224,7 +224,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             {
                 bvsPolicyCall = DoBasCall(arguments, user.Email);
 
-                if (bvsPolicyCall == BasValidationState.Success)
+                if (bvsPolicyCall == BasValidationState.Success || bvsPolicyCall == BasValidationState.SuccessWithWarning)
                 {
                     Log.ConsoleInfo("{{{0}}} Group/IT Policy assignment successful", user.Email);
                 }
@@ -255,7 +255,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 arguments.Add(user.DestSWConfig);
                 bvsSwCall = DoBasCall(arguments, user.Email);
 
-                if (bvsSwCall == BasValidationState.Success)
+                if (bvsSwCall == BasValidationState.Success || bvsSwCall == BasValidationState.SuccessWithWarning)
                 {
                     Log.ConsoleInfo("{{{0}}} Software Config assignment successful", user.Email);
                 }

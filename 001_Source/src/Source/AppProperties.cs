@@ -152,9 +152,6 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 if (connStrings == null || !connStrings.SectionInformation.IsProtected)
                 { return; }
 
-                //clear section before unprotecting
-                config.ConnectionStrings.ConnectionStrings.Clear();
-
                 connStrings.SectionInformation.UnprotectSection();
                 connStrings.SectionInformation.ForceSave = true;
                 config.Save(ConfigurationSaveMode.Full);

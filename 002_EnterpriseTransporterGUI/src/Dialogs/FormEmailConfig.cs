@@ -74,6 +74,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 if (keys[i] == "noticeSmtpBody")
                 {
                     textBox.Multiline = true;
+                    textBox.AcceptsReturn = true;
                     textBox.ScrollBars = ScrollBars.Vertical;
                     textBox.Size = new Size(330, 100);
                 }

@@ -58,6 +58,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 if (comboBoxPbxGateway.SelectedIndex == 0 || comboBoxClassOfService.SelectedIndex == 0)
                 {
                     MessageBox.Show("A PBX Gateway and Class of Service must be selected in order to add users.", "MVS Warning");
+                    dialog.Dispose();
                     return;
                 }
             }
@@ -65,6 +66,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             // Under mono a grid that starts empty begins a new row of its own when users are added to it
             dataGridViewManifest.AllowUserToAddRows = false;
             dialog.ShowDialog();
+            dialog.Dispose();
             dataGridViewManifest.AllowUserToAddRows = true;
             UpdateUserCount();
         }

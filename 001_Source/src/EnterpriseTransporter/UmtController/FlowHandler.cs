@@ -191,7 +191,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     }
                     else if (BypassWork())
                     {
-                        if (job.User.MailStoreType == MailStoreType.Notes)
+                        if ((job.User.MailStoreType == MailStoreType.Notes) && (SkipDominoBBSDReplication == false))
                         {
                             job.Task = JobTask.Replication;
                         }
@@ -494,19 +494,20 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
         private void UpdateActiveJobsCount(Job job)
         {
-            activeJobs = 0;
+            int jobs = 0;
             lock (JobCounts)
             {
                 foreach (int count in JobCounts.Values)
                 {
-                    activeJobs += count;
+                    jobs += count;
                 }
             }
-            activeJobs += QueuedJobs;
+            jobs += QueuedJobs;
             if (job != null)
             {
-                activeJobs++;
+                jobs++;
             }
+            activeJobs = jobs;
             Notify(null);
         }
 

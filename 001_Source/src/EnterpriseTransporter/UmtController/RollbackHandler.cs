@@ -8,7 +8,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     class RollbackHandler : Handler
     {
-        private Dictionary<int, Notes> notesDict = new Dictionary<int, Notes>();
+        private System.Collections.Concurrent.ConcurrentDictionary<int, Notes> notesDict = new System.Collections.Concurrent.ConcurrentDictionary<int, Notes>();
         public RollbackHandler(int workerCount, ISourceDatabase srcDb, IDestinationDatabase dstDb)
             : this(workerCount, null, srcDb, dstDb)
         {
@@ -38,7 +38,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     {
                         notesTemp.CreateNotesSession();
                     }
-                    notesDict.Add(i, notesTemp);
+                    notesDict.TryAdd(i, notesTemp);
                     if (notesTemp.Session == null)
                     {
                         createdNotes = true;  
@@ -88,7 +88,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 {
                     Marshal.ReleaseComObject(notesDict[threadIndex].Session);
                 }
-                notesDict.Remove(threadIndex);
+                notesDict.TryRemove(threadIndex, out _);
                 GC.Collect();
             }
         }

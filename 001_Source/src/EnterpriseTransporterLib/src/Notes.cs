@@ -678,7 +678,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 string[] strs = File.ReadAllLines(notesIniPathOut);
                 foreach (var line in strs)
                 {
-                    Match m = Regex.Match(line, @"keyfilename=(.*)", RegexOptions.IgnoreCase);
+                    Match m = Regex.Match(line, @"^keyfilename=(.*)", RegexOptions.IgnoreCase);
                     if (m.Success)
                     {
                         oldIdPath = m.Groups[1].ToString();

@@ -21,10 +21,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         private static readonly ReadOnlyCollection<String> ReadOnlyExcludedHostsView = new ReadOnlyCollection<string>(ExcludedHostsList);
 
         /// <summary>
-        /// This method ignores certificate UntrustedRoot that the default
-        /// X509Chain.ChainPolicy.VerificationFlags sets to Ignore.        
-        /// This ignores if the basic cert validation would set to UntrustedRoot
-        /// so that UMT will still run with the default of self signed certs.
+        /// This method ignores certificate errors, UntrustedRoot included, only for the
+        /// hosts listed in the certValidationExcludedHosts setting, so that UMT
+        /// will still run with a BAS that uses the default of self signed certs.
         /// </summary>
         /// <param name="sender">
         /// If sender is a 'WebRequest' then hostname of the remote certificate 
@@ -69,9 +68,6 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     switch (flag)
                     {
                         case X509ChainStatusFlags.NoError:
-                            failChecks = failChecks;
-                            break;
-                        case X509ChainStatusFlags.UntrustedRoot:
                             failChecks = failChecks;
                             break;
                         default:

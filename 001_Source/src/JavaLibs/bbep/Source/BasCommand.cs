@@ -122,9 +122,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
         }
 
         public void LogBasError() {
-            Interlocked.Increment(ref basErrorCount);
-            Log.Warning("A BAS error has been logged {0} times.", basErrorCount); 
-            if ((BasErrorCountThreshold > 0) && (basErrorCount == BasErrorCountThreshold)) {
+            int errorCount = Interlocked.Increment(ref basErrorCount);
+            Log.Warning("A BAS error has been logged {0} times.", errorCount); 
+            if ((BasErrorCountThreshold > 0) && (errorCount == BasErrorCountThreshold)) {
                 Log.Error("Aborting migration due to maximum number of BAS errors being reached. Assignments for active users will still be attempted.");
                 OnBasErrorEvent(EventArgs.Empty);
             }

@@ -83,7 +83,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
 
             if ((user.DestGroup != null && user.DestGroup.Length > 0) || (user.DestITPolicy != null && user.DestITPolicy.Length > 0)) {
                 assignIppResult = DoBasCall(args, user.Email);
-                if (assignIppResult == BasValidationState.Success) {
+                if (assignIppResult == BasValidationState.Success || assignIppResult == BasValidationState.SuccessWithWarning) {
                     Log.ConsoleInfo("{{{0}}} Group/IT Policy assignment successful", user.Email);
                 } else {
                     // an error has ocurred
@@ -100,7 +100,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
                 Log.ConsoleInfo("{{{0}}} Assigning user to Software Config: {1}", user.Email, destinationSoftwareConfig);
                 string args2 = " -u " + QuoteArgument(user.Email) + " -utype email_address -assign_swconfig -sw " + destinationSoftwareConfig;
                 assignSwcResult = DoBasCall(args2, user.Email);
-                if (assignSwcResult == BasValidationState.Success) {
+                if (assignSwcResult == BasValidationState.Success || assignSwcResult == BasValidationState.SuccessWithWarning) {
                     Log.ConsoleInfo("{{{0}}} Software Config assignment successful", user.Email);
                 } else {
                     // log error 
@@ -160,6 +160,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter {
                 process.WaitForExit();
                 EndAssignmentStopwatch();
                 exitCode = process.ExitCode;
+                process.Dispose();
 
                 string assignmentType = "";
                 if (arguments.Contains("-assign_swconfig")) {

@@ -100,6 +100,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             {
                 Log.Error("Error retrieving memory information.  Exception: {0}", e.ToString());
             }
+            managementSearcher.Dispose();
             // ***************************************************************
 
             // these events will control when we shut down
@@ -310,6 +311,15 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     }
                 }  
             }
+
+            if (proc != null)
+            {
+                proc.Dispose();
+            }
+            if (mem != null)
+            {
+                mem.Dispose();
+            }
         }
 
         /// <summary>
@@ -462,7 +472,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                         notesIniPath = (string)Registry.GetValue(notesIniValue, "NotesIniPath", "");
                     }
                     // Once we find the notes ini path strip out where the notes.ini is currrently installed
-                    Notes.NotesIniPath = Path.GetDirectoryName(notesIniPath) + @"\";
+                    Notes.NotesIniPath = (notesIniPath.Length > 0 ? Path.GetDirectoryName(notesIniPath) : notesIniPath) + @"\";
                     // Lets just set the path where the ini file is for our use and verify it's existance
                     string notesIni = Notes.NotesIniPath + "notes.ini";
                     if (File.Exists(notesIni))
@@ -575,6 +585,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             if (disposing)
             {
+                ExceptionHandler.ExceptionEvent -= this.OnHandlerException;
+                SourceDatabase.Instance.SqlErrorEvent -= this.HandleSqlErrorEvent;
+                DestinationDatabase.Instance.SqlErrorEvent -= this.HandleSqlErrorEvent;
+                BasCommand.BasErrorEvent -= this.HandleBasErrorEvent;
                 manifestModel.Dispose();
                 transporterModel.Dispose();
                 exceptionEvent.Close();

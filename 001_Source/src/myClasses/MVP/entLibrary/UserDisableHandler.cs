@@ -116,7 +116,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             {
                                 waitTime = disableUserWaitTime - elapsedSeconds;
                             }
-                            agentTimeMap[key] = System.DateTime.Now;
+                            // the time this user will be disabled, after its wait
+                            agentTimeMap[key] = System.DateTime.Now.AddSeconds(waitTime);
                         }
                         else
                         {

@@ -39,6 +39,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         public override void Start()
         {
             Boolean notesFailed = false;
+            globalValidationComplete = false;
 
             //create threads.
             for (int i = 0; i < WorkerCount; i++)
@@ -51,7 +52,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                         notesObj.CreateNotesSession();
                     }
 
-                    notesDict.Add(i, notesObj);
+                    notesDict.TryAdd(i, notesObj);
 
                     if (notesObj.Session == null)
                     {
@@ -59,15 +60,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     }
                 }
 
-                Workers[i] = new Thread(DoWork);
-                Workers[i].Start(new object[] { i });
-
                 //instantiate thread wait handle-up the count if it doesn't already exist.
                 HandlerEvents[i + 1] = new AutoResetEvent(false);
+
+                Workers[i] = new Thread(DoWork);
+                Workers[i].Start(new object[] { i });
             }
 
             WorkerThreadsRunning = true;
-            globalValidationComplete = false;
         }
 
         /// <summary>
@@ -132,7 +132,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 #pragma warning restore 618
                 }
 
-                notesDict.Remove(threadIndex);
+                notesDict.TryRemove(threadIndex, out _);
                 GC.Collect();
             }
         }
@@ -515,7 +515,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         IDestinationDatabase destinationDb = null;
         private bool optionBulk = false;
         private bool basTestRequired = false;
-        internal Dictionary<int, Notes> notesDict = new Dictionary<int, Notes>();
+        internal System.Collections.Concurrent.ConcurrentDictionary<int, Notes> notesDict = new System.Collections.Concurrent.ConcurrentDictionary<int, Notes>();
         private Notes notesObj = null;
 
         #endregion

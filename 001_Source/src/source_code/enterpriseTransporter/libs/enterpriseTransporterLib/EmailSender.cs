@@ -198,6 +198,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             {
                 Log.Error("Notification email could not be sent to {0}: {1}", user.Email, e.Message);
             }
+            catch (Exception e) when (e is FormatException || e is ArgumentException)
+            {
+                // an e-mail address that is malformed or empty
+                Log.Error("Notification email could not be sent to {0}: {1}", user.Email, e.Message);
+            }
 
             return messageSent;
         }
@@ -283,6 +288,12 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                 Log.Error("Notification email could not be set up: {0}", e.Message);
             }
+            catch (FormatException e)
+            {
+                this.smtpClient = null;
+
+                Log.Error("Notification email could not be set up: {0}", e.Message);
+            }
 
             return emailSetuped;
         }
@@ -296,6 +307,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             if (disposing)
             {
                 mail.Dispose();
+                if (this.smtpClient != null)
+                {
+                    this.smtpClient.Dispose();
+                }
             }
         }
 

@@ -770,7 +770,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         /// <param name="user">The BlackBerry User to add or update</param>
         public void AddUser(BlackBerryUser user)
         {
-            userDictionary.Add(user.Email, user);
+            userDictionary[user.Email] = user;
         }
 
         /// <summary>
@@ -780,8 +780,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         public void UpdateUser(BlackBerryUser user)
         {
             XmlNode userListXml = this.xmlDoc.DocumentElement["users"];
-            string searchCriteria = user.Email.Replace("\"", "&quot;");
-            XmlNode oldUserXml = userListXml.SelectSingleNode("//user[@email=\"" + searchCriteria + "\"]");
+            string searchCriteria = user.Email.Contains("\"") ? "'" + user.Email + "'" : "\"" + user.Email + "\"";
+            XmlNode oldUserXml = userListXml.SelectSingleNode("//user[@email=" + searchCriteria + "]");
             if (oldUserXml != null)
             {
                 XmlNode parentNode = xmlDoc.CreateElement("users");

@@ -307,8 +307,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             while (this.workerThreadsRunning)
             {
                 int i = WaitHandle.WaitAny(this.handlerEvents);
-                if (i == 0 && !this.workerThreadsRunning)
+                if (i == 0)
                 {
+                    // a worker took its stop job: the handler is stopping, there is no exception to throw
                     return;
                 }
 
@@ -364,11 +365,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             for (int i = 0; i < this.workerCount; i++)
             {
+                this.handlerEvents[i + 1] = new AutoResetEvent(false);
                 this.workers[i] = new Thread(this.DoWork);
                 object[] parameters = { i };
                 this.workers[i].Start(parameters);
 
-                this.handlerEvents[i + 1] = new AutoResetEvent(false);
                 this.workerThreadsRunning = true;
             }
         }
@@ -431,6 +432,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                 this.shutdownEvent.Close();
                 this.queuesClear.Close();
+                for (int i = 1; i < this.handlerEvents.Length; i++)
+                {
+                    if (this.handlerEvents[i] != null)
+                    {
+                        this.handlerEvents[i].Close();
+                    }
+                }
             }
         }
 

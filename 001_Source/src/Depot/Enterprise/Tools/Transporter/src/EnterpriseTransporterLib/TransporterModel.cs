@@ -195,7 +195,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             {
                 this.MigrateProcessed += 1;
                 this.MigrateActive -= 1;
-                if (!user.Skipped && user.State == BlackBerryUserStatus.MigrationCompleteSuccess || user.State == BlackBerryUserStatus.MigrationCompletePending)
+                if (!user.Skipped && (user.State == BlackBerryUserStatus.MigrationCompleteSuccess || user.State == BlackBerryUserStatus.MigrationCompletePending))
                 {
                     this.MigratedMoved += 1;
                 }

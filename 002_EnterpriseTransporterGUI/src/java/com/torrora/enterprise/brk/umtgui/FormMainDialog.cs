@@ -62,7 +62,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 }
                 else
                 {
-                    message = "There was a problem with the Enterprise Transporter configuration file and the application must exit.\n\n"+ce.InnerException.Message+"\n\nPlease check the log file for more details.";
+                    message = "There was a problem with the Enterprise Transporter configuration file and the application must exit.\n\n"+(ce.InnerException ?? ce).Message+"\n\nPlease check the log file for more details.";
                 }
                 MessageBox.Show(this, message, "Configuration file error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Application.Exit();
@@ -266,7 +266,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 {
                     // The first migrate does a search by name rather than by PIN, therefore it can take longer causing an inaccurate progress bar.
                     // Factor in *active* entries to allow for a more accurate percentage.
-                    progressBar1.Value = ((transporterModel.MigrateActive + 1) / 2) + transporterModel.MigrateProcessed;
+                    progressBar1.Value = Math.Min(progressBar1.Maximum, ((transporterModel.MigrateActive + 1) / 2) + transporterModel.MigrateProcessed);
                 }
             }
 
@@ -369,7 +369,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 return;
             }
 
-            if (transporterModel.PreviewStarted || transporterModel.ExecuteStarted)
+            if (transporterModel != null && (transporterModel.PreviewStarted || transporterModel.ExecuteStarted))
             {
                 if (!hardshutdown)
                 {
@@ -865,7 +865,21 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             progressBar1.Value = 0;
 
             // configuration needs to be set after the database connection string is defined.
-            controller.Start(true);
+            if (!controller.Start(true))
+            {
+                toolStripStatusLabel1.Text = "Migration Aborted";
+                buttonMigrateAbort.Enabled = false;
+                progressBar1.Visible = false;
+                buttonPreview.Enabled = true;
+                buttonMigrate.Enabled = true;
+                checkBoxTurboMode.Enabled = true;
+                checkBoxTriggerSlowSync.Enabled = true;
+                checkBoxIgnoreWarnings.Enabled = true;
+                checkBoxMigrateWlan.Enabled = true;
+
+                MessageBox.Show(this, "A problem was found. Please refer to the console log for more detail.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
 
             textBoxMigProcessed.Text = String.Format("{0}/{1}",
                 transporterModel.MigrateProcessed,
