@@ -40,6 +40,15 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         }
 
         [Fact]
+        public void ManifestFileNameAloneIsLookedForInTheManifestsFolder()
+        {
+            string manifests = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+                               "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\";
+            Assert.Equal(manifests + "users.xml", new ArgProperties(new[] { "/console", "/manifestPath", "users.xml" })["manifestPath"]);
+            Assert.Equal("pass=word", new ArgProperties(new[] { "/console", "/baspassword", "pass=word", "/preview" })["baspassword"]);
+        }
+
+        [Fact]
         public void MissingManifestFileIsRefused()
         {
             Assert.False(Check("/console", "/execute", "/manifestPath=" + Path.Combine(Path.GetTempPath(), "no-such-manifest.xml")));

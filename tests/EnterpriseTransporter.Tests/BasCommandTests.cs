@@ -1,4 +1,7 @@
 using System;
+using System.Net;
+using System.Net.Security;
+using System.Security.Cryptography.X509Certificates;
 using Xunit;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
@@ -37,6 +40,27 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
 
             Credentials("");
             Assert.Equal(BasValidationState.Unauthorized, new WSBasCommand(DestinationDatabase.Instance).TestBasCommand());
+        }
+
+        /// <summary>
+        /// A self-signed certificate of bas.example.com
+        /// </summary>
+        private const string SelfSigned = "MIICEjCCAXugAwIBAgIUaALmHhcw73FrzILKCMLzwqVy1zIwDQYJKoZIhvcNAQELBQAwGjEYMBYGA1UEAwwPYmFzLmV4YW1wbGUuY29tMCAXDTI2MTIxMTIyNTg1MFoYDzIxMjYxMTE3MjI1ODUwWjAaMRgwFgYDVQQDDA9iYXMuZXhhbXBsZS5jb20wgZ8wDQYJKoZIhvcNAQEBBQADgY0AMIGJAoGBAMmhFVjugnrQetq0aUUPe3IWBJYtF6qy+vEe8zSADws1Fmzk15tUh/W/khjuGZ90O5liY9nehl/ypedfrSPexrsLYvejigiujMnEBEr8IpzYNDpZZCC+oDurYDC9JcpUDFOxmlvt99RDh9PvPEjdnQgNrkf1PY2eLvkMNiAaUndVAgMBAAGjUzBRMB0GA1UdDgQWBBS4ireuK/F7Ho6pMg8zwKw1zc/EljAfBgNVHSMEGDAWgBS4ireuK/F7Ho6pMg8zwKw1zc/EljAPBgNVHRMBAf8EBTADAQH/MA0GCSqGSIb3DQEBCwUAA4GBACiL7r820GG0wZlvH1Q/Ga0zt5XseVEp6L9tQgm6pS9yAYR2dMafQQRlZf0gi7CH74gqPgbh0h4YAstLEaPSrbwlrXVoIAydYb0D2om0q9jwPYDeM76eyJcaYlRPv2bKlVpgOzlZBSdbzZEz8ddOP6QTt4mt41dAPSuZozm/rerz";
+
+        [Fact]
+        public void CertificateWithAnUntrustedRootIsRefusedUnlessItsHostIsExcluded()
+        {
+            X509Certificate2 certificate = new X509Certificate2(Convert.FromBase64String(SelfSigned));
+            X509Chain chain = new X509Chain();
+            chain.ChainPolicy.RevocationMode = X509RevocationMode.NoCheck;
+            Assert.False(chain.Build(certificate));
+            WebRequest request = WebRequest.Create("https://bas.example.com/baaws/admin/ws");
+
+            X509Utilities.SetExcludedHosts("");
+            Assert.False(X509Utilities.ValidateCertIgnoreUntrustedRoot(request, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            X509Utilities.SetExcludedHosts("other.example.com; bas.example.com");
+            Assert.True(X509Utilities.ValidateCertIgnoreUntrustedRoot(request, certificate, chain, SslPolicyErrors.RemoteCertificateChainErrors));
+            X509Utilities.SetExcludedHosts("");
         }
 
         [Fact]

@@ -42,6 +42,14 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     mail => mail.ToAddresses[0].Address, mail => mail.MessageParts[0].BodyData.Trim());
                 Assert.Equal("Your BlackBerry now uses BES-DST-01.", bodies["alice@example.com"]);
                 Assert.Equal("Your BlackBerry now uses BES-DST-02.", bodies["bob@example.com"]);
+
+                // A user without an address is not sent a mail, and the sender goes on
+                Type type = typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter.EmailSender");
+                using (IDisposable sender = (IDisposable)Activator.CreateInstance(type))
+                {
+                    Assert.True((bool)type.GetMethod("SetupEmail").Invoke(sender, null));
+                    Assert.False((bool)type.GetMethod("SendEmail").Invoke(sender, new object[] { BlackBerryUser.NewUser("") }));
+                }
             }
         }
     }

@@ -128,7 +128,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         public void MvsUserMovesWithItsPbxGatewayAndClassOfService()
         {
             using (SqlServerStandIn sql = new SqlServerStandIn(
-                "BESSource", Mvs + SourceUser(701, "v1@example.com") +
+                "BESSource", Mvs + SourceUser(701, "v1@example.com") + SourceUser(702, "v2@example.com") +
                              "INSERT INTO SIPUsers (Id, UserConfigId, SIPPbxId, SIPClassOfServiceId) VALUES (5, 701, 1, 1);" +
                              "INSERT INTO SIPUserCallFilteringLists (SIPUserId, Number, DisplayOrder) VALUES (5, '5550100', 1);",
                 "BESDest", Mvs + "INSERT INTO PBXGateways (Id, Name) VALUES (7, 'PBX-East'); INSERT INTO ClassOfServices (Id, Name) VALUES (8, 'Standard Voice');"))
@@ -139,17 +139,86 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 manifest.SetMigrateMvsOption(true);
                 System.Data.DataTable users = manifest.GetUserDataTable(null);
                 users.Rows.Add("v1@example.com", "", "BES-SRC-01", "BES-DST-01", "", "", "", "PBX-East", "Standard Voice");
+                users.Rows.Add("v2@example.com", "", "BES-SRC-01", "BES-DST-01", "", "", "", "PBX-East", "Standard Voice");
                 manifest.UpdateUsersFromDataGrid(users);
                 manifest.Save();
 
                 Dictionary<string, BlackBerryUser> moved = Domains.Run(Domains.Controller(sql, path), true);
 
                 Assert.True(moved["v1@example.com"].Complete, moved["v1@example.com"].StateDetails);
+                Assert.True(moved["v2@example.com"].Complete, moved["v2@example.com"].StateDetails);
                 object id = Domains.Scalar(sql, "BESDest", "SELECT Id FROM UserConfig WHERE MailboxSMTPAddr = 'v1@example.com'");
                 Assert.Equal(7, Domains.Scalar(sql, "BESDest", "SELECT SIPPbxId FROM SIPUsers WHERE UserConfigId = " + id));
                 Assert.Equal(8, Domains.Scalar(sql, "BESDest", "SELECT SIPClassOfServiceId FROM SIPUsers WHERE UserConfigId = " + id));
                 Assert.Equal("5550100", Domains.Scalar(sql, "BESDest",
                     "SELECT l.Number FROM SIPUserCallFilteringLists l JOIN SIPUsers u ON l.SIPUserId = u.Id WHERE u.UserConfigId = " + id));
+            }
+        }
+
+        /// <summary>
+        /// Calls a method of one of the library's internal classes, as the handlers call each other
+        /// </summary>
+        private static object CallInternal(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(target, args);
+        }
+
+        private static object NewInternal(string type, params object[] args)
+        {
+            return Activator.CreateInstance(typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter." + type), args);
+        }
+
+        [Fact]
+        public void MvsTimesOfEachSipRowAndRetriedSyncDataAreConvertedOnce()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", Mvs))
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                object handler = NewInternal("UserMigrationHandler", 1, SourceDatabase.Instance, DestinationDatabase.Instance);
+                System.Data.DataTable sip = new System.Data.DataTable("SIPUsers");
+                foreach (string day in new[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" })
+                {
+                    sip.Columns.Add(day + "StartTime", typeof(int));
+                    sip.Columns.Add(day + "EndTime", typeof(int));
+                }
+                sip.Rows.Add(480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020);
+                sip.Rows.Add(540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080);
+
+                CallInternal(handler, "UpdateMvsUserTables", sip);
+                Assert.Equal(800, sip.Rows[0]["SundayStartTime"]);
+                Assert.Equal(1800, sip.Rows[1]["SaturdayEndTime"]);
+
+                // A migration retried after a deadlock adds the user's sync data a second time
+                BlackBerryUser user = BlackBerryUser.NewUser("retry@example.com");
+                user.SrcPimSyncData = new System.Data.DataSet();
+                user.SrcPimSyncData.Tables.Add("SyncRecordState").Columns.AddRange(new[] { new System.Data.DataColumn("UserConfigID"),
+                    new System.Data.DataColumn("SyncDbTypeID"), new System.Data.DataColumn("SyncDataSourceID"), new System.Data.DataColumn("Guid") });
+                CallInternal(handler, "AddPIMSyncData", user, null);
+                CallInternal(handler, "AddPIMSyncData", user, null);
+            }
+        }
+
+        [Fact]
+        public void DisablesOnOneNotesAgentAreSpacedByTheWaitTime()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
+                object handler = NewInternal("UserDisableHandler", 1, SourceDatabase.Instance);
+                handler.GetType().GetField("disableUserWaitTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(handler, 60);
+                List<object> waits = new List<object>();
+                foreach (string email in new[] { "n1@example.com", "n2@example.com", "n3@example.com" })
+                {
+                    BlackBerryUser user = BlackBerryUser.NewUser(email);
+                    user.MailStoreType = MailStoreType.Notes;
+                    user.SrcServerVersion = new Version(4, 1, 5);
+                    user.SrcServiceName = "BES-SRC-01";
+                    waits.Add(CallInternal(handler, "GetThrottleWaitTime", user));
+                }
+
+                // the third user waits for the second one's disable, which itself waits a minute
+                Assert.Equal(new object[] { 0, 60 }, waits.Take(2));
+                Assert.InRange((int)waits[2], 119, 120);
             }
         }
 

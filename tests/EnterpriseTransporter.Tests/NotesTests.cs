@@ -67,6 +67,18 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         }
 
         [Fact]
+        public void ChangeIdRewritesTheKeyFileNameLineAlone()
+        {
+            string ini = Notes.NotesIniPath + "notes.ini";
+            File.AppendAllText(ini, "ServerKeyFileName=server.id\r\n");
+
+            Assert.Equal("user.id", Notes.ChangeId("other.id"));
+            Assert.Contains("KeyFileName=other.id", File.ReadAllLines(ini));
+            Assert.Contains("ServerKeyFileName=server.id", File.ReadAllLines(ini));
+            Assert.Equal("other.id", Notes.ChangeId("user.id"));
+        }
+
+        [Fact]
         public void StateDatabaseIsOpenedReplicatedAndRemoved()
         {
             Notes notes = new Notes();

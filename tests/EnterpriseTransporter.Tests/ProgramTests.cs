@@ -28,6 +28,31 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             Assert.ThrowsAny<XmlSchemaException>(() => new ManifestModel().Load(path, Domains.Xsd));
         }
 
+        [Fact]
+        public void UserReadsBackFromItsOwnXmlWithEverySectionAndIsAddedOnce()
+        {
+            BlackBerryUser user = BlackBerryUser.NewUser("sections@example.com");
+            user.DestServiceName = "BES-DST-01";
+            user.DisplayName = "Sections";
+            user.SrcServiceName = "BES-SRC-01";
+            user.SrcUserConfigId = 12;
+            user.DestUserConfigId = 34;
+            XmlReader reader = XmlReader.Create(new StringReader(user.XmlSerialize()));
+            reader.MoveToContent();
+            BlackBerryUser read = BlackBerryUser.NewUser("sections-read@example.com");
+            read.XmlDeserialize(reader);
+            Assert.Equal("Sections", read.DisplayName);
+            Assert.Equal(12, read.SrcUserConfigId);
+            Assert.Equal("BES-SRC-01", read.SrcServiceName);
+            Assert.Equal(34, read.DestUserConfigId);
+
+            ManifestModel manifest = new ManifestModel();
+            manifest.Load(Domains.Manifest(), Domains.Xsd);
+            manifest.AddUser("sections@example.com");
+            manifest.AddUser("sections@example.com");
+            Assert.Single(manifest.GetUsers(null));
+        }
+
         /// <summary>
         /// Runs a copy of the program, with the stand-in's databases as its connections Source and Destination
         /// </summary>
