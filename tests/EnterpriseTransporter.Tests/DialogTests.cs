@@ -107,6 +107,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     Find<CheckBox>(form, "checkBoxEnabled").Checked = true;
                     Type(form, "textBoxsmtpServer", "127.0.0.1");
                     Type(form, "textBoxsmtpPort", "2525");
+                    // Enter in the body is a line break, not the OK button
+                    TextBox body = Find<TextBox>(form, "textBoxnoticeSmtpBody");
+                    Message enter = Message.Create(body.Handle, 0x100, (IntPtr)Keys.Enter, IntPtr.Zero);
+                    Assert.False(body.PreProcessMessage(ref enter));
                     Type(form, "textBoxnoticeSmtpBody", "Moved to %DEST_BES_NAME%");
                     Click(form, "buttonOK");
                 }
