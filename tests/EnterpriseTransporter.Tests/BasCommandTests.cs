@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
@@ -40,6 +42,31 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
 
             Credentials("");
             Assert.Equal(BasValidationState.Unauthorized, new WSBasCommand(DestinationDatabase.Instance).TestBasCommand());
+        }
+
+        [Fact]
+        public void SlowBuaAssignmentsSucceedWithAWarningAndCountNoBasError()
+        {
+            using (SqlServerStandIn sql = new SqlServerStandIn())
+            {
+                Assert.True(DestinationDatabase.Instance.Initialize(sql.ConnectionString("BESDest")));
+                // A BUA client whose BAS answers after the 30 seconds an assignment is expected to take
+                string folder = SqlServerStandIn.TempFolder();
+                string client = Path.Combine(folder, "BESUserAdminClient.exe");
+                File.WriteAllText(client, "#!/bin/sh\nsleep 31\nexec mono \"" +
+                    SqlServerStandIn.RepoPath("stubs/BESUserAdminClient/bin/Debug/net48/BESUserAdminClient.exe") + "\" \"$@\"\n");
+                Process.Start("chmod", "+x " + client).WaitForExit();
+                BasCommand.BuaPath = folder + "/";
+                Type bua = typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter.BuaBasCommand");
+                System.Reflection.FieldInfo errors = typeof(BasCommand).GetField("basErrorCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+
+                Credentials("secret");
+                BasCommand.TestCallResult = BasValidationState.Success;
+                object errorsBefore = errors.GetValue(null);
+                BasCommand command = (BasCommand)Activator.CreateInstance(bua, DestinationDatabase.Instance);
+                Assert.Equal(BasValidationState.SuccessWithWarning, command.ConfigureBasUser(Assigned("slow@example.com", "Sales", "Standard")));
+                Assert.Equal(errorsBefore, errors.GetValue(null));
+            }
         }
 
         /// <summary>
