@@ -79,6 +79,25 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         }
 
         [Fact]
+        public void DestinationCheckedOnlyAsASourceDoesNotClearADeletionMark()
+        {
+            Notes notes = new Notes();
+            notes.CreateNotesSession();
+            BlackBerryUser.ClearValidationResults();
+            Assert.Equal(NotesState.Valid, user.CheckNotesOnServer(notes, "SRV1", false));
+
+            BlackBerryUser back = BlackBerryUser.NewUser("back@example.com");
+            back.SrcServiceName = "SRV2";
+            back.DestServiceName = "SRV1";
+            back.MailStoreDisplayName = @"BlackBerry\back.nsf";
+            back.BbsdMarkedDelete = true;
+            back.DestServerVersion = new Version(5, 0, 1, 30);
+            back.DeviceVersion = new Version(5, 0, 0, 100);
+            Assert.Equal(ValidationState.Invalid, back.Validate(true, notes));
+            Assert.Contains("User not authorized to remove the mark", back.StateDetails);
+        }
+
+        [Fact]
         public void StateDatabaseIsOpenedReplicatedAndRemoved()
         {
             Notes notes = new Notes();
