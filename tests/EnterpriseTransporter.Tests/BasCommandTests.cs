@@ -57,13 +57,12 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     SqlServerStandIn.RepoPath("stubs/BESUserAdminClient/bin/Debug/net48/BESUserAdminClient.exe") + "\" \"$@\"\n");
                 Process.Start("chmod", "+x " + client).WaitForExit();
                 BasCommand.BuaPath = folder + "/";
-                Type bua = typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter.BuaBasCommand");
                 System.Reflection.FieldInfo errors = typeof(BasCommand).GetField("basErrorCount", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
 
                 Credentials("secret");
                 BasCommand.TestCallResult = BasValidationState.Success;
                 object errorsBefore = errors.GetValue(null);
-                BasCommand command = (BasCommand)Activator.CreateInstance(bua, DestinationDatabase.Instance);
+                BasCommand command = (BasCommand)Domains.NewInternal("BuaBasCommand", DestinationDatabase.Instance);
                 Assert.Equal(BasValidationState.SuccessWithWarning, command.ConfigureBasUser(Assigned("slow@example.com", "Sales", "Standard")));
                 Assert.Equal(errorsBefore, errors.GetValue(null));
             }

@@ -93,6 +93,19 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             return controller.ManifestModel.GetUsers(null).ToDictionary(u => u.Email);
         }
 
+        /// <summary>
+        /// Calls a method of one of the library's internal classes, as the handlers call each other
+        /// </summary>
+        public static object CallInternal(object target, string method, params object[] args)
+        {
+            return target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(target, args);
+        }
+
+        public static object NewInternal(string type, params object[] args)
+        {
+            return Activator.CreateInstance(typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter." + type), args);
+        }
+
         public static object Scalar(SqlServerStandIn sql, string database, string query)
         {
             using (SqlConnection connection = new SqlConnection(sql.ConnectionString(database)))

@@ -44,11 +44,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 Assert.Equal("Your BlackBerry now uses BES-DST-02.", bodies["bob@example.com"]);
 
                 // A user without an address is not sent a mail, and the sender goes on
-                Type type = typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter.EmailSender");
-                using (IDisposable sender = (IDisposable)Activator.CreateInstance(type))
+                using (IDisposable sender = (IDisposable)Domains.NewInternal("EmailSender"))
                 {
-                    Assert.True((bool)type.GetMethod("SetupEmail").Invoke(sender, null));
-                    Assert.False((bool)type.GetMethod("SendEmail").Invoke(sender, new object[] { BlackBerryUser.NewUser("") }));
+                    Assert.True((bool)Domains.CallInternal(sender, "SetupEmail"));
+                    Assert.False((bool)Domains.CallInternal(sender, "SendEmail", BlackBerryUser.NewUser("")));
                 }
             }
         }

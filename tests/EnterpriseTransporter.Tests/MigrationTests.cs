@@ -155,26 +155,13 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             }
         }
 
-        /// <summary>
-        /// Calls a method of one of the library's internal classes, as the handlers call each other
-        /// </summary>
-        private static object CallInternal(object target, string method, params object[] args)
-        {
-            return target.GetType().GetMethod(method, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public).Invoke(target, args);
-        }
-
-        private static object NewInternal(string type, params object[] args)
-        {
-            return Activator.CreateInstance(typeof(BasCommand).Assembly.GetType("Torrora.Enterprise.Brk.EnterpriseTransporter." + type), args);
-        }
-
         [Fact]
         public void MvsTimesOfEachSipRowAndRetriedSyncDataAreConvertedOnce()
         {
             using (SqlServerStandIn sql = new SqlServerStandIn("BESSource", Mvs))
             {
                 Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
-                object handler = NewInternal("UserMigrationHandler", 1, SourceDatabase.Instance, DestinationDatabase.Instance);
+                object handler = Domains.NewInternal("UserMigrationHandler", 1, SourceDatabase.Instance, DestinationDatabase.Instance);
                 System.Data.DataTable sip = new System.Data.DataTable("SIPUsers");
                 foreach (string day in new[] { "Sunday", "Monday", "Tuesday", "Wednesday", "Thursday", "Friday", "Saturday" })
                 {
@@ -184,7 +171,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 sip.Rows.Add(480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020, 480, 1020);
                 sip.Rows.Add(540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080, 540, 1080);
 
-                CallInternal(handler, "UpdateMvsUserTables", sip);
+                Domains.CallInternal(handler, "UpdateMvsUserTables", sip);
                 Assert.Equal(800, sip.Rows[0]["SundayStartTime"]);
                 Assert.Equal(1800, sip.Rows[1]["SaturdayEndTime"]);
 
@@ -193,8 +180,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                 user.SrcPimSyncData = new System.Data.DataSet();
                 user.SrcPimSyncData.Tables.Add("SyncRecordState").Columns.AddRange(new[] { new System.Data.DataColumn("UserConfigID"),
                     new System.Data.DataColumn("SyncDbTypeID"), new System.Data.DataColumn("SyncDataSourceID"), new System.Data.DataColumn("Guid") });
-                CallInternal(handler, "AddPIMSyncData", user, null);
-                CallInternal(handler, "AddPIMSyncData", user, null);
+                Domains.CallInternal(handler, "AddPIMSyncData", user, null);
+                Domains.CallInternal(handler, "AddPIMSyncData", user, null);
             }
         }
 
@@ -204,7 +191,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
             using (SqlServerStandIn sql = new SqlServerStandIn())
             {
                 Assert.True(SourceDatabase.Instance.Initialize(sql.ConnectionString("BESSource")));
-                object handler = NewInternal("UserDisableHandler", 1, SourceDatabase.Instance);
+                object handler = Domains.NewInternal("UserDisableHandler", 1, SourceDatabase.Instance);
                 handler.GetType().GetField("disableUserWaitTime", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(handler, 60);
                 List<object> waits = new List<object>();
                 foreach (string email in new[] { "n1@example.com", "n2@example.com", "n3@example.com" })
@@ -213,7 +200,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
                     user.MailStoreType = MailStoreType.Notes;
                     user.SrcServerVersion = new Version(4, 1, 5);
                     user.SrcServiceName = "BES-SRC-01";
-                    waits.Add(CallInternal(handler, "GetThrottleWaitTime", user));
+                    waits.Add(Domains.CallInternal(handler, "GetThrottleWaitTime", user));
                 }
 
                 // the third user waits for the second one's disable, which itself waits a minute
