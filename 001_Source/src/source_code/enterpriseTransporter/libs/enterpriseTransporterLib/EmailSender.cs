@@ -194,13 +194,9 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 this.smtpClient.Send(mail);
                 messageSent = true;
             }
-            catch (SmtpException e)
+            catch (Exception e) when (e is SmtpException || e is FormatException || e is ArgumentException)
             {
-                Log.Error("Notification email could not be sent to {0}: {1}", user.Email, e.Message);
-            }
-            catch (Exception e) when (e is FormatException || e is ArgumentException)
-            {
-                // an e-mail address that is malformed or empty
+                // also an e-mail address that is malformed or empty
                 Log.Error("Notification email could not be sent to {0}: {1}", user.Email, e.Message);
             }
 
@@ -282,13 +278,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                 emailSetuped = true;
             }
-            catch (InvalidOperationException e)
-            {
-                this.smtpClient = null;
-
-                Log.Error("Notification email could not be set up: {0}", e.Message);
-            }
-            catch (FormatException e)
+            catch (Exception e) when (e is InvalidOperationException || e is FormatException)
             {
                 this.smtpClient = null;
 
