@@ -13,7 +13,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
     /// </summary>
     public static class Domains
     {
-        public static readonly string Xsd = SqlServerStandIn.RepoPath("002_EnterpriseTransporterGUI/System/manifest.xsd");
+        public static readonly string Xsd = SqlServerStandIn.RepoPath("EnterpriseTransporterGUI/System/manifest.xsd");
 
         /// <summary>
         /// A second BES server of the destination domain, BES-DST-02, with its BAS server reference

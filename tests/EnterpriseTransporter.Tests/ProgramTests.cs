@@ -59,7 +59,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter.Tests
         private static int Run(SqlServerStandIn sql, out string output, params string[] args)
         {
             string folder = SqlServerStandIn.TempFolder();
-            foreach (string file in Directory.GetFiles(SqlServerStandIn.RepoPath("002_EnterpriseTransporterGUI/bin/Debug/net48")))
+            foreach (string file in Directory.GetFiles(SqlServerStandIn.RepoPath("EnterpriseTransporterGUI/bin/Debug/net48")))
             {
                 File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
             }
