@@ -1,34 +1,25 @@
 using System;
 using System.IO;
-using System.Runtime.CompilerServices;
 
 namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 {
     public static class ExceptionHandler
     {
-        private static EventHandler<ErrorEventArgs> h;
-
-        private static event EventHandler<ErrorEventArgs> exceptionEvent
-        {
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            add { h += value; }
-            [MethodImpl(MethodImplOptions.Synchronized)]
-            remove { h -= value; }
-        }
+        private static event EventHandler<ErrorEventArgs> exceptionEvent;
 
         public static void NewException(object sender, Exception ex)
         {
-            if (h != null)
+            if (exceptionEvent != null)
             {
-                h(sender, new ErrorEventArgs(ex));
+                exceptionEvent(sender, new ErrorEventArgs(ex));
             }
         }
 
 
         public static event EventHandler<ErrorEventArgs> ExceptionEvent
         {
-            add { h += value; }
-            remove { h -= value; }
+            add { exceptionEvent += value; }
+            remove { exceptionEvent -= value; }
         }
     }
 }
