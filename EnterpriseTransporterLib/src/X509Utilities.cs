@@ -68,7 +68,6 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     switch (flag)
                     {
                         case X509ChainStatusFlags.NoError:
-                            failChecks = failChecks;
                             break;
                         default:
                             failChecks = true;
