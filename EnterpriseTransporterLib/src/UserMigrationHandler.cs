@@ -163,11 +163,11 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                         {
                             if (attempt < 1)
                             {
-                                Log.Warning("{{{0}}} Will retry in {1} milliseconds", user.Email, 2000);
+                                Log.Warning("{{{0}}} Will retry in {1} milliseconds", user.Email, DestinationDatabase.Instance.RetryWaitTime);
 
                                 // need to regenerate influx id of the user.
                                 user.DestBasUserId = 0;
-                                System.Threading.Thread.Sleep(2000);
+                                System.Threading.Thread.Sleep(DestinationDatabase.Instance.RetryWaitTime);
                             }
                         }
                         else
