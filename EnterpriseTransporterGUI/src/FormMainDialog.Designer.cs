@@ -678,7 +678,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
 			this.helpProvider1.SetShowHelp(this.buttonPreviewAbort, ((bool)(resources.GetObject("buttonPreviewAbort.ShowHelp"))));
 			this.toolTip1.SetToolTip(this.buttonPreviewAbort, resources.GetString("buttonPreviewAbort.ToolTip"));
 			this.buttonPreviewAbort.UseVisualStyleBackColor = true;
-			this.buttonPreviewAbort.Click += new System.EventHandler(this.buttonPreviewAbort_Click_1);
+			this.buttonPreviewAbort.Click += new System.EventHandler(this.buttonPreviewAbort_Click);
 			// 
 			// checkBoxMigrateWlan
 			// 

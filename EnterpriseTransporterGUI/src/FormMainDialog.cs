@@ -466,7 +466,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 Step5Clear();
                 Step5Disable();
 
-                if (((BesDatabase)DestinationDatabase.Instance).HasBasInstalled && !basConfigEnabled
+                if (DestinationDatabase.Instance.HasBasInstalled && !basConfigEnabled
                     && manifestModel.HasAssignments)
                 {
                     MessageBox.Show(this, "Warning: 5.0 destination server detected but BlackBerry User Administration Client not found!\n\nThe BlackBerry User Administration Client must be installed locally in order to assign users to\nGroups, IT Policies, or Software Configurations in a 5.0 domain.\n\nPlease install the BlackBerry User Administration Client or remove any assignments from your manifest\nconfiguration to prevent warnings during the migration process.\n\nIf the BlackBerry User Administration Client is already installed, please refer to the log file to\ndetermine why Enterprise Transporter was unable to detect it.\n\nRefer to the help documentation for more details.", "BlackBerry Administration Service Setup", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -941,7 +941,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// <summary>
         /// Event handler for preview abort button
         /// </summary>
-        private void buttonPreviewAbort_Click_1(object sender, EventArgs e)
+        private void buttonPreviewAbort_Click(object sender, EventArgs e)
         {
             transporterModel.Stop(ShutdownType.Soft);
             toolStripStatusLabel1.Text = "Aborting Preview...";
@@ -1288,7 +1288,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     }
                     else
                     {
-                        MessageBox.Show("Failed to initialize the source and/or destination database connections.\n\nSource DB: " + ((BesDatabase)SourceDatabase.Instance).InitError + "\n\nDestination DB: " + ((BesDatabase)DestinationDatabase.Instance).InitError, "Application initialization failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                        MessageBox.Show("Failed to initialize the source and/or destination database connections.\n\nSource DB: " + SourceDatabase.Instance.InitError + "\n\nDestination DB: " + DestinationDatabase.Instance.InitError, "Application initialization failure", MessageBoxButtons.OK, MessageBoxIcon.Error);
                         return;
                     }
                 }
@@ -1304,7 +1304,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 }
 
                 // Turn off wlan migration option if schema is before 4.1.2
-                if (((BesDatabase)SourceDatabase.Instance).SchemaVersion < Constants.Version412 || ((BesDatabase)DestinationDatabase.Instance).SchemaVersion < Constants.Version412)
+                if (SourceDatabase.Instance.SchemaVersion < Constants.Version412 || DestinationDatabase.Instance.SchemaVersion < Constants.Version412)
                 {
                     checkBoxMigrateWlan.Enabled = false;
                     labelMigrateWlan.Enabled = false;
@@ -1322,8 +1322,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void CheckForDominoConfig()
         {
-            SourceDatabase sdb = SourceDatabase.Instance as SourceDatabase;
-            DestinationDatabase ddb = DestinationDatabase.Instance as DestinationDatabase;
+            SourceDatabase sdb = SourceDatabase.Instance;
+            DestinationDatabase ddb = DestinationDatabase.Instance;
 
             if (sdb.IsDomino() || ddb.IsDomino())
             {
@@ -1341,12 +1341,12 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void CheckForBasConfig()
         {
-            DestinationDatabase ddb = DestinationDatabase.Instance as DestinationDatabase;
+            DestinationDatabase ddb = DestinationDatabase.Instance;
 
             if (ddb.HasBasInstalled)
             {
                 // only require BUA if we need to use it.
-                if (((BesDatabase)DestinationDatabase.Instance).SchemaVersion >= Constants.Version501 || UmtController.CheckForBuaClient())
+                if (DestinationDatabase.Instance.SchemaVersion >= Constants.Version501 || UmtController.CheckForBuaClient())
                 {
                     if (!basConfigEnabled)
                     {
@@ -1378,8 +1378,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// </summary>
         private void CheckForMvs()
         {
-            SourceDatabase sdb = SourceDatabase.Instance as SourceDatabase;
-            DestinationDatabase ddb = DestinationDatabase.Instance as DestinationDatabase;
+            SourceDatabase sdb = SourceDatabase.Instance;
+            DestinationDatabase ddb = DestinationDatabase.Instance;
 
             if (sdb.HasMvsInstalled && ddb.HasMvsInstalled)
             {

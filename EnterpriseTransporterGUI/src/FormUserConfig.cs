@@ -36,7 +36,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
 
         private void Help_Click(object sender, EventArgs e)
         {
-            FormOnlineHelpView form = new FormOnlineHelpView(OnlineHelp.OnlineHelpUriBuilder("/UserConfig"));
+            FormOnlineHelpView form = new FormOnlineHelpView(OnlineHelp.OnlineHelpUriBuilder(OnlineHelp.HelpUserConfig));
             form.ShowDialog();
             form.Dispose();
         }
@@ -575,7 +575,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                 Regex regex = new Regex(@"^(([^<>()[\]\\.,;:\s@\""]+(\.[^<>()[\]\\.,;:\s@\""]+)*)|(\"".+\""))@((\[[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\.[0-9]{1,3}\])|(([a-zA-Z\-0-9]+\.)+[a-zA-Z]{2,}))$");
                 StreamReader file;
                 int importedUsersCount, badLineFormatCount, duplicateLineCount;
-                string readLine, efmailLine;
+                string readLine, emailLine;
                 try
                 {
                     file = new StreamReader(openFileDialogImportUsers.FileName);
@@ -586,18 +586,18 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
                     dataGridViewManifest.AllowUserToAddRows = false;
                     while ((readLine = file.ReadLine()) != null)
                     {
-                        efmailLine = readLine.Trim("\n\t\r;, ".ToCharArray()).ToLower();
-                        if (!regex.IsMatch(efmailLine))
+                        emailLine = readLine.Trim("\n\t\r;, ".ToCharArray()).ToLower();
+                        if (!regex.IsMatch(emailLine))
                         {
                             badLineFormatCount++;
                         }
-                        else if (usersTable.Rows.Contains(efmailLine))
+                        else if (usersTable.Rows.Contains(emailLine))
                         {
                             duplicateLineCount++;
                         }
                         else
                         {
-                            usersTable.Rows.Add(efmailLine, null, null, destServiceName, destITPolicy, destGroup, destSWConfig);
+                            usersTable.Rows.Add(emailLine, null, null, destServiceName, destITPolicy, destGroup, destSWConfig);
                             importedUsersCount++;
                         }
                     }
