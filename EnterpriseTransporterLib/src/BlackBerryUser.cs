@@ -97,7 +97,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         private bool nestedTriggersDisabled;
         private bool illegalEmail;
         private ValidationState validationState;
-        private bool addressBookSynEnabled;
+        private bool addressBookSyncEnabled;
         private bool duplDestBbsd;
         private bool bbsdMarkedDelete;
         private NotesState srcBbsdState = NotesState.Unknown;
@@ -634,7 +634,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     }
                 }
 
-                if (deviceVersion > Constants.Version431 && !addressBookSynEnabled)
+                if (deviceVersion > Constants.Version431 && !addressBookSyncEnabled)
                 {
                     validationResults.Add("abookSync", ValidationState.Warnings);
                     validationMsgs.Add("abookSync", "Disabled address book sync may cause duplicate contact lists");
@@ -1054,7 +1054,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
                 if (DestServerVersion < Constants.Version417 &&
                     DeviceVersion > Constants.Version450 &&
-                    addressBookSynEnabled)
+                    addressBookSyncEnabled)
                 {
                     validationResults.Add("DuplicateContacts", ValidationState.Warnings);
                     validationMsgs.Add("DuplicateContacts", "Address book data may be duplicated");
@@ -2156,12 +2156,12 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                return addressBookSynEnabled;
+                return addressBookSyncEnabled;
             }
 
             set
             {
-                addressBookSynEnabled = value;
+                addressBookSyncEnabled = value;
             }
         }
 

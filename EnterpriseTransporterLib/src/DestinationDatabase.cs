@@ -843,7 +843,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             var destTransaction = transaction as SqlTransaction;
 
-            int unqiueFolderId = 0;
+            int uniqueFolderId = 0;
 
             string cmd = " UPDATE SyncServerState " +
                          "    SET State = State + @count, " +
@@ -864,8 +864,8 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             if (sqlCommand.ExecuteNonQuery() > 0)
             {
-                unqiueFolderId = (int)folderIdParam.Value;
-                return unqiueFolderId;
+                uniqueFolderId = (int)folderIdParam.Value;
+                return uniqueFolderId;
             }
 
             return 0;
@@ -2431,7 +2431,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         public bool AddPolicyKeys(string srcName, byte[] srcPublic, byte[] srcPrivate,
                                   byte[] srcContentPub, byte[] srcContentPriv)
         {
-            bool sucessfullyAddedKeys = false;
+            bool successfullyAddedKeys = false;
 
             // Open destination database connection
             SqlConnection destConnection = CreateConnection();
@@ -2527,7 +2527,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 if (sqlCommand.ExecuteNonQuery() > 0)
                 {
                     Log.Info("Policy keys \"{0}\" sucessfully added to destination database", srcName);
-                    sucessfullyAddedKeys = true;
+                    successfullyAddedKeys = true;
                 }
             }
             catch (SqlException ex)
@@ -2548,7 +2548,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 }
             }
 
-            return sucessfullyAddedKeys;
+            return successfullyAddedKeys;
         }
 
         /// <summary>

@@ -168,7 +168,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         public bool SendEmail(BlackBerryUser user)
         {
             bool messageSent = false;
-            const string DestBesPlaceHoder = "%DEST_BES_NAME%";
+            const string DestBesPlaceHolder = "%DEST_BES_NAME%";
 
             if (!SendEmailEnabled)
             {
@@ -185,10 +185,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                 Log.Info("Sending a notification email to {0}", user.Email);
                 mail.To.Clear();
                 mail.To.Add(user.Email);
-                if (!string.IsNullOrEmpty(Body) && Body.Contains(DestBesPlaceHoder))
+                if (!string.IsNullOrEmpty(Body) && Body.Contains(DestBesPlaceHolder))
                 {
                     // Replace place holder with destination BES name.
-                    mail.Body = Body.Replace(DestBesPlaceHoder, user.DestServiceName);
+                    mail.Body = Body.Replace(DestBesPlaceHolder, user.DestServiceName);
                 }
 
                 this.smtpClient.Send(mail);

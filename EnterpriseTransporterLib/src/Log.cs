@@ -29,7 +29,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         /// <summary>
         /// My Application Data Directory + append the log sub directory
         /// </summary>
-        private static string logDirctory = runningDirectory + "\\Example Vendor\\BlackBerry Enterprise Transporter\\Logs";
+        private static string logDirectory = runningDirectory + "\\Example Vendor\\BlackBerry Enterprise Transporter\\Logs";
 
         /// <summary>
         /// The object that writes to file -- will rollover automatically
@@ -44,7 +44,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             if (!initialized)
             {
-                myRollingTextListener = new RollingTextWriter(identifier, logDirctory);
+                myRollingTextListener = new RollingTextWriter(identifier, logDirectory);
                 Log.ConsoleInfo(startMessage);
                 Log.Info("[ENV] Process starting with ID of {0}", procId);
                 initialized = true;

@@ -502,10 +502,10 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
             // Meta
             xmlWriter.WriteStartElement("meta");
             string adminAssemblyInfo;
-            Assembly adminAssemly = Assembly.GetEntryAssembly();
-            if (adminAssemly != null)
+            Assembly adminAssembly = Assembly.GetEntryAssembly();
+            if (adminAssembly != null)
             {
-                adminAssemblyInfo = adminAssemly.GetName().ToString();
+                adminAssemblyInfo = adminAssembly.GetName().ToString();
             }
             else
             {

@@ -115,7 +115,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         /// <summary>
         /// Lock object
         /// </summary>
-        private readonly object properitesLock = new object();
+        private readonly object propertiesLock = new object();
 
         /// <summary>
         /// Delegate for the NotifyEvent event 
@@ -466,7 +466,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewComplete;
                 }
@@ -474,7 +474,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewComplete = value;
                 }
@@ -489,7 +489,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewStarted;
                 }
@@ -497,7 +497,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewStarted = value;
                 }
@@ -512,7 +512,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.executeComplete;
                 }
@@ -520,7 +520,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.executeComplete = value;
                 }
@@ -535,7 +535,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.executeStarted;
                 }
@@ -543,7 +543,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.executeStarted = value;
                 }
@@ -558,7 +558,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.manifestModel.TotalUsersCount;
                 }
@@ -572,7 +572,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewProcessed;
                 }
@@ -580,7 +580,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewProcessed = value;
                 }
@@ -596,7 +596,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewValid;
                 }
@@ -604,7 +604,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewValid = value;
                 }
@@ -620,7 +620,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewWarnings;
                 }
@@ -628,7 +628,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewWarnings = value;
                 }
@@ -642,7 +642,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewInvalid;
                 }
@@ -650,7 +650,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewInvalid = value;
                 }
@@ -664,7 +664,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.previewSkipped;
                 }
@@ -672,7 +672,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.previewSkipped = value;
                 }
@@ -691,7 +691,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.manifestModel.TotalUsersCount;
                 }
@@ -705,7 +705,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migrateProcessed;
                 }
@@ -713,7 +713,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migrateProcessed = value;
                 }
@@ -727,7 +727,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migratedMoved;
                 }
@@ -735,7 +735,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migratedMoved = value;
                 }
@@ -749,7 +749,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migrateActive;
                 }
@@ -757,7 +757,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migrateActive = value;
                 }
@@ -772,7 +772,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migrateFailed;
                 }
@@ -780,7 +780,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migrateFailed = value;
                 }
@@ -795,7 +795,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migrateWarnings;
                 }
@@ -803,7 +803,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migrateWarnings = value;
                 }
@@ -817,7 +817,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
         {
             get
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     return this.migrateSkipped;
                 }
@@ -825,7 +825,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
             set
             {
-                lock (this.properitesLock)
+                lock (this.propertiesLock)
                 {
                     this.migrateSkipped = value;
                 }

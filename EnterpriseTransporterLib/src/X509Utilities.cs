@@ -84,7 +84,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
 
         private static bool IsSenderExcludedHost(object sender)
         {
-            bool execludeHost = false;
+            bool excludeHost = false;
 
             if (sender is WebRequest)
             {
@@ -98,12 +98,12 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     // Ignore certificate chain erros.
                     if (!string.IsNullOrEmpty(hostName) && ExcludedHostsList.Contains(hostName))
                     {
-                        execludeHost = true;
+                        excludeHost = true;
                     }
                 }
             }
 
-            return execludeHost;
+            return excludeHost;
         }
         
         /// <summary>
