@@ -42,7 +42,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         private void FormMainDialog_Load(object sender, EventArgs e)
         {
             AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(OnUnhandledException);
-            Application.ThreadException += new ThreadExceptionEventHandler(OnGuiUnhandedException);
+            Application.ThreadException += new ThreadExceptionEventHandler(OnGuiUnhandledException);
             ExceptionHandler.ExceptionEvent += new EventHandler<ErrorEventArgs>(OnHandlerException);
 
             consoleRedirect = new ConsoleRedirect();
@@ -301,7 +301,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
         /// <summary>
         /// Hanlde unhandled exceptions in the GUI thread
         /// </summary>
-        private void OnGuiUnhandedException(object sender, ThreadExceptionEventArgs e)
+        private void OnGuiUnhandledException(object sender, ThreadExceptionEventArgs e)
         {
             string message = "An unexpected exception occurred and the application is shutting down.";
             Exception ex = e.Exception;
