@@ -474,6 +474,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporterGUI
             }
             // Under mono the closed dialog's grid goes on following the users table that the Report tab shows
             formManifestDetail.dataGridViewManifest.DataSource = null;
+            formManifestDetail.Dispose();
         }
 
         private void checkBoxBulkServerMode_CheckedChanged(object sender, EventArgs e)
