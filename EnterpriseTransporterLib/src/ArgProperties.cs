@@ -44,15 +44,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                                 {
                                     argRemainder[0] = remover.Replace(argRemainder[0], "$1");
 
-                                    this.Parameters.Add(currentKey, argRemainder[0]);
-
-                                    // if we are dealing with the manifest file, append the path if it isn't included (no '\' or '/' in it)
-                                    if (currentKey.Equals("manifestpath", StringComparison.OrdinalIgnoreCase) && !argRemainder[0].Contains("\\") && !argRemainder[0].Contains("/"))
-                                    {
-                                        this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
-                                        "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
-                                        this.Parameters["manifestpath"];
-                                    }
+                                    this.AddParameter(currentKey, argRemainder[0]);
                                 }
                             }
 
@@ -87,15 +79,7 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                             {
                                 // chop off any " or ' that start and end the value
                                 argRemainder[2] = remover.Replace(argRemainder[2], "$1");
-                                this.Parameters.Add(currentKey, argRemainder[2]);
-
-                                // the same for the manifest file given with '='
-                                if (currentKey.Equals("manifestpath", StringComparison.OrdinalIgnoreCase) && !argRemainder[2].Contains("\\") && !argRemainder[2].Contains("/"))
-                                {
-                                    this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
-                                    "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
-                                    this.Parameters["manifestpath"];
-                                }
+                                this.AddParameter(currentKey, argRemainder[2]);
                             }
 
                             currentKey = null;
@@ -112,6 +96,21 @@ namespace Torrora.Enterprise.Brk.EnterpriseTransporter
                     {
                         this.Parameters.Add(currentKey, "true");
                     }
+                }
+            }
+
+            /// <summary>
+            /// Adds an argument's value; the manifest file is looked for in the manifests folder when its path isn't included (no '\' or '/' in it)
+            /// </summary>
+            private void AddParameter(string key, string value)
+            {
+                this.Parameters.Add(key, value);
+
+                if (key.Equals("manifestpath", StringComparison.OrdinalIgnoreCase) && !value.Contains("\\") && !value.Contains("/"))
+                {
+                    this.Parameters["manifestpath"] = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) +
+                    "\\Example Vendor\\BlackBerry Enterprise Transporter\\Manifests\\" +
+                    value;
                 }
             }
 
